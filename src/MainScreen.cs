@@ -1,0 +1,2235 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Microsoft.VisualBasic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+
+namespace MelleRen
+{
+	public class MainScreen : Form
+	{
+		#region Attribute
+		private static Interconnect ic = new Interconnect();
+		private static DownLoader _DownLoader;
+
+		private static DownloadFileInfoClass _DownLoadMode;
+
+		private static CAN _can;
+
+		private int showInfoStartup = 0;
+		private int infoDelay = 5;
+		private static System.Windows.Forms.Timer _timer100m;
+		private static BackgroundWorker bgW_Flashing;
+		private List<byte> canIdsFound = new List<byte>();
+		private ImageList HistoryImageList = new ImageList();
+		private static int btnProgrammingStatusOld = 0;
+		private static Form frmChildFormStart = new frmInfoscreen();
+		private static string oldListSelction = "";
+		private static bool autoProgram = false;
+		private static bool autoClose = false;
+		private static bool autoProgramDelete = false;
+		#endregion
+
+		public MainScreen()
+		{
+			_DownLoadMode = new DownloadFileInfoClass();
+			_DownLoader = new DownLoader();
+			_can = new CAN("250K");
+			InitializeComponent();
+			InitForm();
+		}
+
+		private void InitForm()
+		{
+			ShowToolStripButtons(show: false, "");
+			updateComPorts();
+			// setup Timer
+			_timer100m = new System.Windows.Forms.Timer();
+			_timer100m.Interval = 100; // (1sec = 1000) 1/10 Sekunde
+			_timer100m.Tick += new EventHandler(timer1_Tick);
+			_timer100m.Start();
+			tBx_retry.Text = Convert.ToString(Properties.Settings.Default.Retry);
+			FormClosing += new FormClosingEventHandler(Form1_FormClosing);
+			LocationChanged += new EventHandler(Form1_LocationChanged);
+			Resize += new EventHandler(Form1_Resize);
+			StartPosition = FormStartPosition.Manual;
+			Location = Properties.Settings.Default.Location;
+			WindowState = Properties.Settings.Default.State;
+			if (WindowState == FormWindowState.Normal)
+			{
+				Size = Properties.Settings.Default.Size;
+			}
+			foreach (string item in DownLoader.strBaudrates)
+			{
+				combo_Speed.Items.Add(item);
+			}
+			foreach (string item2 in DownLoader.strBaudratesCAN)
+			{
+				combo_canSpeed.Items.Add(item2);
+			}
+			combo_canSpeed.SelectedItem = "250K";
+			combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
+			showFile(Properties.Settings.Default.LastFile, upadateSettings: true);
+			combo_usbCANPort.SelectedItem = Properties.Settings.Default.CANPort;
+		}
+
+		public MainScreen(string[] args)
+		{
+			_DownLoadMode = new DownloadFileInfoClass();
+			_DownLoader = new DownLoader();
+
+			InitializeComponent();
+			_can = new CAN(combo_canSpeed.Text);
+			Properties.Settings.Default.LastFile = args[1];
+			showFile(Properties.Settings.Default.LastFile, upadateSettings: true);
+			if (args[2].Contains("COM"))
+			{
+				Properties.Settings.Default.ComPort = args[2].Substring(3, args[2].Length - 3);
+			}
+			else
+			{
+				Properties.Settings.Default.ComPort = args[2];
+			}
+			Properties.Settings.Default.Save();
+			if (args.Length >= 4 && args[3].Contains("-delete"))
+			{
+				autoProgramDelete = true;
+			}
+			InitForm();
+			autoProgram = true;
+		}
+
+		private void Form1_LocationChanged(object sender, EventArgs e)
+		{
+			if (WindowState == FormWindowState.Normal)
+			{
+				Properties.Settings.Default.Location = Location;
+			}
+		}
+
+		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			Properties.Settings.Default.Save();
+		}
+
+		private void timer1_Tick(object sender, EventArgs e)
+		{
+			switch (showInfoStartup)
+			{
+				case 0:
+					if (autoProgram)
+					{
+						_timer100m.Interval = 1000;
+					}
+					else
+					{
+						_timer100m.Interval = 2500;
+					}
+					showInfoStartup++;
+					frmChildFormStart.FormBorderStyle = FormBorderStyle.None;
+					frmChildFormStart.StartPosition = FormStartPosition.CenterScreen;
+					frmChildFormStart.Opacity = 0.85;
+					frmChildFormStart.Show();
+					break;
+				case 1:
+					showInfoStartup++;
+					frmChildFormStart.Close();
+					_timer100m.Interval = 333;
+					break;
+				default:
+					if (rBt_firmware.Checked || ComPortBox.Text == "CAN WTNetwork")
+					{
+						btn_FlashCPU.Enabled = (toolStripMenuItem4.Enabled = true);
+						if (ComPortBox.Text == "CAN WTNetwork")
+						{
+							if (infoDelay == 0)
+							{
+								try
+								{
+									canIdsFound = _can.readAllIds();
+									if (canIdsFound.Count > 0)
+									{
+										StatusText.Text = "CAN ID(s) am Bus: ";
+										canIdsFound.Sort();
+										foreach (byte item in canIdsFound)
+										{
+											StatusText.Text += $"0x{item:X}, ";
+										}
+										StatusText.Text = StatusText.Text.Substring(0, StatusText.Text.Length - 2);
+									}
+									else
+									{
+										StatusText.Text = "Keine ID(s) am Bus gefunden";
+									}
+								}
+								catch
+								{
+								}
+							}
+							else
+							{
+								infoDelay--;
+							}
+						}
+					}
+					else
+					{
+						btn_FlashCPU.Enabled = (toolStripMenuItem4.Enabled = _DownLoader.SendP(!IsInterconnectFileActiveNow()));
+					}
+					if (btnProgrammingStatusOld != SerialPort.GetPortNames().Count())
+					{
+						updateComPorts();
+						btn_FlashCPU.Enabled = (toolStripMenuItem4.Enabled = _DownLoader.SendP(!IsInterconnectFileActiveNow()));
+						if (!btn_FlashCPU.Enabled)
+						{
+							StatusText.Text = strings.COM_PORT_NOK;
+						}
+						else
+						{
+							StatusText.Text = strings.COM_PORT_OK;
+						}
+					}
+					btnProgrammingStatusOld = SerialPort.GetPortNames().Count();
+					if (autoProgram)
+					{
+						ProgFile(autoProgramDelete);
+						autoProgram = false;
+						autoClose = true;
+					}
+					break;
+			}
+		}
+
+		private void ShowToolStripButtons(bool show, string FileName)
+		{
+			btn_FlashCPU.Visible = show;
+			toolStripLabel1.Visible = show;
+			toolStripSeparator3.Visible = show;
+			toolStripMenuItem4.Enabled = (show & btn_FlashCPU.Enabled);
+			toolStripLabel1.Text = strings.CURRENT_FILE + ":\n" + FileName;
+		}
+
+		private void exitToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			AddFile();
+		}
+
+		private void toolStripButton1_Click(object sender, EventArgs e)
+		{
+			AddFile();
+		}
+
+		private void AddFile()
+		{
+			OpenFileDialog openFileDialog = new OpenFileDialog();
+			openFileDialog.Filter = "WTProg Files(*.mot;*.zip;*.bin;)|*.mot;*.zip;*.bin;|Interconnect Files(*.ldr;*.param;*.id;)|*.ldr;*.param;*.id;|All files (*.*)|*.*";
+			openFileDialog.Multiselect = true;
+			if (openFileDialog.ShowDialog() == DialogResult.OK)
+			{
+				string[] fileNames = openFileDialog.FileNames;
+				foreach (string fileName in fileNames)
+				{
+					AddFile(fileName);
+				}
+				showFile(openFileDialog.FileNames[openFileDialog.FileNames.Count() - 1], upadateSettings: true);
+			}
+		}
+
+		private void AddFolder()
+		{
+			using (FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog())
+			{
+				folderBrowserDialog.SelectedPath = Properties.Settings.Default.LastPath;
+				if (folderBrowserDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
+				{
+					AddFile(folderBrowserDialog.SelectedPath);
+					showFile(folderBrowserDialog.SelectedPath, upadateSettings: true);
+					Properties.Settings.Default.LastPath = folderBrowserDialog.SelectedPath;
+					Properties.Settings.Default.Save();
+				}
+			}
+		}
+
+		public static long CalcDirSize(string sourceDir, bool recurse = true)
+		{
+			return _CalcDirSize(new DirectoryInfo(sourceDir), recurse);
+		}
+
+		private static long _CalcDirSize(DirectoryInfo di, bool recurse = true)
+		{
+			long size = 0L;
+
+			foreach (System.IO.FileInfo fi in di.GetFiles())
+			{
+				Interlocked.Add(ref size, fi.Length);
+			}
+
+			if (recurse)
+			{
+				DirectoryInfo[] diEntries = di.GetDirectories("*.*", SearchOption.TopDirectoryOnly);
+
+				System.Threading.Tasks.Parallel.For<long>(0, diEntries.Length, () => 0L, (i, loop, subtotal) =>
+				{
+					if ((diEntries[i].Attributes &
+						 FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
+					{
+						return 0L;
+					}
+
+					subtotal += _CalcDirSize(diEntries[i], true);
+					return subtotal;
+				},
+					(x) => Interlocked.Add(ref size, x)
+				);
+			}
+
+			return size;
+		}
+
+		public bool IsValidFileType(string file)
+		{
+			FileAttributes attr = (FileAttributes)0;
+			try
+			{
+				attr = File.GetAttributes(file);
+				if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
+				{
+					//if Folder
+					if (CalcDirSize(file) > 100000000)
+					{
+						// max 100MB
+						attr = (FileAttributes)0;
+						StatusText.Text = strings.ADD_FOLDER_TOO_BIG;
+					}
+				}
+			}
+			catch
+			{
+			}
+			if (Path.GetExtension(file) == ".mot" || Path.GetExtension(file) == ".zip" || Path.GetExtension(file) == ".bin" || Path.GetExtension(file) == ".ldr" || Path.GetExtension(file) == ".param" || Path.GetExtension(file) == ".id" || (attr & FileAttributes.Directory) == FileAttributes.Directory)
+			{
+				return true;
+			}
+			return false;
+		}
+
+		public bool IsInterconnectFileActiveNow()
+		{
+			string text = Properties.Settings.Default.LastFile;
+			if (Path.GetExtension(text) == ".ldr" || Path.GetExtension(text) == ".param" || Path.GetExtension(text) == ".id")
+			{
+				return true;
+			}
+			return false;
+		}
+
+		private void AddFile(string file)
+		{
+			if (IsValidFileType(file))
+			{
+				System.Collections.Specialized.StringCollection motFileHistory = Properties.Settings.Default.MotFileHistory;
+				if (!motFileHistory.Contains(file))
+				{
+					motFileHistory.Add(file);
+					Properties.Settings.Default.MotFileHistory = motFileHistory;
+					Properties.Settings.Default.Save();
+					UpdateFileHistory();
+				}
+			}
+			ResetCanIdsOnBus();
+		}
+
+		private void ResetCanIdsOnBus()
+		{
+			infoDelay = 5;
+			canIdsFound = new List<byte>();
+		}
+
+		private void UpdateFileHistory()
+		{
+			System.Collections.Specialized.StringCollection motFileHistory = Properties.Settings.Default.MotFileHistory;
+			HistoryImageList = new ImageList();
+			listView1.Clear();
+			listView1.HideSelection = false;
+			listView1.Columns.Add(strings.FILE, 100, HorizontalAlignment.Left);
+			listView1.Columns.Add(strings.PATH, -2, HorizontalAlignment.Left);
+			for (int i = 0; i < Properties.Settings.Default.MotFileHistory.Count; i++)
+			{
+				try
+				{
+					if (IsValidFileType(Properties.Settings.Default.MotFileHistory[i]))
+					{
+						string text = Path.GetDirectoryName(Properties.Settings.Default.MotFileHistory[i]);
+						if (text.Count() == 3 && text[2] == '\\')
+						{
+							text = text.Substring(0, 2);
+						}
+						ListViewItem value = new ListViewItem(new string[2]
+						{
+						Path.GetFileName(Properties.Settings.Default.MotFileHistory[i]),
+						text
+						}, i);
+						if ((File.GetAttributes(Properties.Settings.Default.MotFileHistory[i]) & FileAttributes.Directory) == FileAttributes.Directory)
+						{
+							HistoryImageList.Images.Add(Properties.Resources.Folder_Open_16);
+						}
+						else if (File.Exists(Properties.Settings.Default.MotFileHistory[i]))
+						{
+							HistoryImageList.Images.Add(Properties.Resources.Webcontrol_Loginstatus);
+						}
+						else
+						{
+							HistoryImageList.Images.Add(Properties.Resources.Error);
+						}
+						listView1.Items.Add(value);
+					}
+				}
+				catch
+				{
+				}
+			}
+			listView1.SmallImageList = HistoryImageList;
+			listView1.Columns[0].Width = -2;
+			listView1.Columns[1].Width = -2;
+			listView1.SelectedItems.Clear();
+			Application.DoEvents();
+		}
+
+		private void Form1_Load(object sender, EventArgs e)
+		{
+			UpdateFileHistory();
+		}
+
+		private void Form1_Resize(object sender, EventArgs e)
+		{
+			_ = (Control)sender;
+			int height = SeitlicherSplitContainer.Size.Height;
+			try
+			{
+				SeitlicherSplitContainer.SplitterDistance = height / 2;
+			}
+			catch
+			{
+			}
+			Properties.Settings.Default.State = WindowState;
+			if (WindowState == FormWindowState.Normal)
+			{
+				Properties.Settings.Default.Size = Size;
+			}
+			EinstellungsPanel.Refresh();
+		}
+
+		private void listView1_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			if (listView1.SelectedIndices.Count > 0)
+			{
+				ListViewItem listViewItem = listView1.SelectedItems[0];
+				string text = listViewItem.SubItems[1].Text + "\\" + listViewItem.SubItems[0].Text;
+				bool flag = true;
+				FileAttributes fileAttributes = (FileAttributes)0;
+				try
+				{
+					fileAttributes = File.GetAttributes(text);
+				}
+				catch
+				{
+					flag = false;
+				}
+				if (!flag)
+				{
+					int imageIndex = listViewItem.ImageIndex;
+					listView1.SmallImageList.Images[imageIndex] = Properties.Resources.Error;
+					if (MessageBox.Show(strings.DELETE_FILE_FROM_LIST, strings.FILE_NOT_FOUND, MessageBoxButtons.YesNo) == DialogResult.Yes)
+					{
+						try
+						{
+							Properties.Settings.Default.MotFileHistory.Remove(text);
+							Properties.Settings.Default.Save();
+						}
+						catch
+						{
+						}
+						UpdateFileHistory();
+					}
+					else
+					{
+						listViewItem.Selected = true;
+						listView1.Select();
+						if (oldListSelction != text)
+						{
+							showFile(text, upadateSettings: true);
+							oldListSelction = text;
+						}
+						else
+						{
+							showFile(text, upadateSettings: false);
+						}
+					}
+				}
+				else
+				{
+					int imageIndex2 = listViewItem.ImageIndex;
+					_ = listView1.SmallImageList.Images[imageIndex2];
+					if ((fileAttributes & FileAttributes.Directory) == FileAttributes.Directory)
+					{
+						listView1.SmallImageList.Images[imageIndex2] = Properties.Resources.Folder_Open_16;
+					}
+					else
+					{
+						listView1.SmallImageList.Images[imageIndex2] = Properties.Resources.Webcontrol_Loginstatus;
+					}
+					listViewItem.Selected = true;
+					listView1.Select();
+					if (oldListSelction != text)
+					{
+						showFile(text, upadateSettings: true);
+						oldListSelction = text;
+					}
+					else
+					{
+						showFile(text, upadateSettings: false);
+					}
+				}
+			}
+		}
+
+		private void toolStripButton2_Click(object sender, EventArgs e)
+		{
+			ProgFile();
+		}
+
+		private void menuItem1_ClickDownload(object sender, EventArgs e)
+		{
+			ProgFile();
+		}
+
+		private void menuItem1_ClickDelete(object sender, EventArgs e)
+		{
+			ListViewItem listViewItem = listView1.SelectedItems[0];
+			string text = listViewItem.SubItems[1].Text + "\\" + listViewItem.SubItems[0].Text;
+			try
+			{
+				Properties.Settings.Default.MotFileHistory.Remove(text);
+				Properties.Settings.Default.Save();
+				if (Properties.Settings.Default.MotFileHistory.Count >= 1)
+				{
+					showFile(Properties.Settings.Default.MotFileHistory[0], upadateSettings: true);
+				}
+				else
+				{
+					Properties.Settings.Default.LastFile = "";
+					Properties.Settings.Default.Save();
+					showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+				}
+			}
+			catch
+			{
+			}
+			UpdateFileHistory();
+		}
+
+		private void menuItem1_AddFile(object sender, EventArgs e)
+		{
+			AddFile();
+		}
+
+		private void menuItem2_AddFolder(object sender, EventArgs e)
+		{
+			AddFolder();
+		}
+
+		private void listView1_ClickedOnce(object sender, MouseEventArgs e)
+		{
+			MouseButtons button = e.Button;
+			if (button != MouseButtons.Left)
+			{
+				if (button == MouseButtons.Right)
+				{
+					if (listView1.SelectedItems.Count > 0)
+					{
+						listView1_SelectedIndexChanged();
+						ContextMenu contextMenu = new ContextMenu();
+						MenuItem menuItem = new MenuItem(strings.PROGRAM);
+						MenuItem menuItem2 = new MenuItem(strings.DELETE);
+						contextMenu.MenuItems.Clear();
+						contextMenu.MenuItems.Add(menuItem);
+						menuItem.Enabled = (btn_FlashCPU.Enabled & btn_FlashCPU.Visible);
+						contextMenu.MenuItems.Add(menuItem2);
+						contextMenu.Show(listView1, new Point(e.X, e.Y));
+						menuItem.Click += new EventHandler(menuItem1_ClickDownload);
+						menuItem2.Click += new EventHandler(menuItem1_ClickDelete);
+					}
+					else
+					{
+						ContextMenu contextMenu2 = new ContextMenu();
+						MenuItem menuItem3 = new MenuItem(strings.ADD_FILE);
+						MenuItem menuItem4 = new MenuItem(strings.ADD_FOLDER);
+						contextMenu2.MenuItems.Clear();
+						contextMenu2.MenuItems.Add(menuItem3);
+						contextMenu2.MenuItems.Add(menuItem4);
+						contextMenu2.Show(listView1, new Point(e.X, e.Y));
+						menuItem3.Click += new EventHandler(menuItem1_AddFile);
+						menuItem4.Click += new EventHandler(menuItem2_AddFolder);
+					}
+				}
+			}
+			else
+			{
+				listView1_SelectedIndexChanged();
+			}
+		}
+
+		private void infoToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			frmInfoscreen frmInfoscreen = new frmInfoscreen();
+			frmInfoscreen.ShowDialog();
+		}
+
+		private void SeitlicherSplitContainer_SizeChanged(object sender, EventArgs e)
+		{
+			EinstellungsPanel.Refresh();
+		}
+
+		private void showFile(string motFile, bool upadateSettings)
+		{
+			if (IsValidFileType(motFile))
+			{
+				ResetCanIdsOnBus();
+				try
+				{
+					cmbBox_scpCopyControl.Enabled = false;
+					FileAttributes attr = File.GetAttributes(motFile);
+					if (Path.GetExtension(motFile) == ".mot")
+					{
+						string text;
+						using (StreamReader streamReader = new StreamReader(motFile))
+						{
+							text = streamReader.ReadToEnd();
+						}
+						richTextBox1.Text = text;
+						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
+						Properties.Settings.Default.LastFile = motFile;
+						Properties.Settings.Default.Save();
+						if (upadateSettings)
+						{
+							UpdateSettings();
+						}
+					}
+					else if (Path.GetExtension(motFile) == ".zip" || (attr & FileAttributes.Directory) == FileAttributes.Directory)
+					{
+						richTextBox1.Text = motFile + "\nOnly for IoT Update";
+						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
+						Properties.Settings.Default.LastFile = motFile;
+						Properties.Settings.Default.Save();
+						if (!cb_GenerateProemion.Checked)
+						{
+							cmbBox_scpCopyControl.Enabled = true;
+						}
+					}
+					else if (Path.GetExtension(motFile) == ".ldr" || Path.GetExtension(motFile) == ".id" || Path.GetExtension(motFile) == ".param")
+					{
+						richTextBox1.Text = "Interconnect file '" + motFile + "'\nOnly for serial update";
+						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
+						Properties.Settings.Default.LastFile = motFile;
+						Properties.Settings.Default.Baudrate = "115200:b4";
+						Properties.Settings.Default.Save();
+						combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
+						Properties.Settings.Default.Save();
+					}
+					else if (Path.GetExtension(motFile) == ".bin")
+					{
+						richTextBox1.Text = "ESP32 " + motFile + "\n\nOnly for IoT Update";
+						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
+						Properties.Settings.Default.LastFile = motFile;
+						Properties.Settings.Default.Save();
+					}
+					else
+					{
+						ShowToolStripButtons(show: false, "");
+						richTextBox1.Text = "";
+					}
+				}
+				catch
+				{
+					ShowToolStripButtons(show: false, "");
+					richTextBox1.Text = "";
+				}
+				label6.Enabled = cmbBox_scpCopyControl.Enabled;
+			}
+		}
+
+		private void UpdateSettings()
+		{
+			string lastFile = Properties.Settings.Default.LastFile;
+			using (StreamReader streamReader = File.OpenText(lastFile))
+			{
+				streamReader.ReadLine();
+				string text = streamReader.ReadLine();
+				for (int i = 0; i < text.Length; i += 2)
+				{
+					try
+					{
+						if (text.Substring(i + 4, 6) == "575457")
+						{
+							if ((Convert.ToInt32(text.Substring(i + 2, 2), 16) & 0x01) == 1)
+							{
+								tbx_CANID.Text = "0x" + text.Substring(i, 2);
+							}
+							break;
+						}
+					}
+					catch
+					{
+						tbx_CANID.Text = "";
+					}
+				}
+			}
+			if (lastFile.Contains('~'))
+			{
+				if (lastFile.Split('~')[0].Contains("XT1") || lastFile.Split('~')[0].Contains("X6"))
+				{
+					cBx_external.Checked = false;
+					cBx_internal.Checked = true;
+					Properties.Settings.Default.Baudrate = "57600:b3";
+					Properties.Settings.Default.Save();
+					combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
+				}
+				else if (lastFile.Split('~')[0].Contains("RX1"))
+				{
+					cBx_external.Checked = true;
+					cBx_internal.Checked = true;
+				}
+				else if (lastFile.Split('~')[0].Contains("R65"))
+				{
+					cBx_external.Checked = false;
+					cBx_internal.Checked = true;
+				}
+				else
+				{
+					cBx_external.Checked = false;
+					cBx_internal.Checked = false;
+				}
+				if (lastFile.Split('~')[0].Contains("-r"))
+				{
+					cBx_ResetCPU.Checked = true;
+				}
+				else
+				{
+					cBx_ResetCPU.Checked = false;
+				}
+				if (lastFile.Split('~')[0].Contains("-b"))
+				{
+					rBt_firmware.Checked = true;
+				}
+				else
+				{
+					rBt_WTMode.Checked = true;
+				}
+				if (lastFile.Split('~')[0].Contains("-c"))
+				{
+					cBx_checkFlashProcess.Checked = true;
+				}
+				else
+				{
+					cBx_checkFlashProcess.Checked = false;
+				}
+				StatusText.Text = strings.PARSE_FILENAME_INFO_OK;
+			}
+			else
+			{
+				cBx_external.Checked = true;
+				cBx_internal.Checked = true;
+				rBt_firmware.Checked = false;
+				cBx_ResetCPU.Checked = false;
+				rBt_WTMode.Checked = true;
+				cBx_checkFlashProcess.Checked = false;
+				StatusText.Text = strings.PARSE_FILENAME_INFO_NOK;
+			}
+		}
+
+		private void updateComPorts()
+		{
+			string text = Properties.Settings.Default.ComPort;
+			string[] portNames = SerialPort.GetPortNames();
+			ComPortBox.Items.Clear();
+			ComPortBox.Items.Add("");
+			string[] array = portNames;
+			foreach (string value in array)
+			{
+				ComPortBox.Items.Add(value);
+			}
+			if (ComPortBox.Items.Contains("COM" + text))
+			{
+				ComPortBox.Text = "COM" + text;
+			}
+			else
+			{
+				ComPortBox.Text = "";
+			}
+			try
+			{
+				_can = new CAN(combo_canSpeed.Text);
+				if (_can.dllFound)
+				{
+					if (_can.connectionResult == 0)
+					{
+						ComPortBox.Items.Add("CAN WTNetwork");
+						if (ComPortBox.Text == "")
+						{
+							ComPortBox.Text = "CAN WTNetwork";
+						}
+						if (!ComPortBox.Text.Contains("COM"))
+						{
+							infoDelay = 5;
+							StatusText.Text = _can.canPortName;
+						}
+					}
+					else
+					{
+						ComPortBox.Items.Add("CAN WTNetwork " + _can.connectionResult);
+					}
+				}
+				_can.UInitCan();
+			}
+			catch
+			{
+			}
+		}
+
+		private void ComPortBox_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			string text;
+			try
+			{
+				text = ComPortBox.Text.Substring(3);
+				Properties.Settings.Default.ComPort = text;
+				Properties.Settings.Default.Save();
+				combo_Speed.Enabled = !text.Contains("WTNetwork");
+				combo_canSpeed.Enabled = text.Contains("WTNetwork");
+				combo_usbCANPort.Enabled = text.Contains("WTNetwork");
+			}
+			catch
+			{
+				text = "0";
+			}
+			_DownLoader.SetComPort(text);
+		}
+
+		private void button1_Click(object sender, EventArgs e)
+		{
+			updateComPorts();
+		}
+
+		private void toolStripStatusLabel1_Click(object sender, EventArgs e)
+		{
+		}
+
+		private void textBox1_TextChanged(object sender, EventArgs e)
+		{
+			int retry;
+			try
+			{
+				retry = Convert.ToInt16(tBx_retry.Text);
+				if (retry > 9)
+				{
+					retry = 9;
+				}
+				if (retry < 0)
+				{
+					retry = 0;
+				}
+			}
+			catch
+			{
+				retry = 0;
+			}
+			tBx_retry.Text = Convert.ToString(retry);
+			Properties.Settings.Default.Retry = retry;
+			Properties.Settings.Default.Save();
+		}
+
+		private void ComPortBox_DropDown(object sender, EventArgs e)
+		{
+			updateComPorts();
+		}
+
+		private void toolStripMenuItem4_Click(object sender, EventArgs e)
+		{
+			ProgFile();
+		}
+
+		private void FunctionDuringProgramming(bool state)
+		{
+			EinstellungsPanel.Enabled = state;
+			listView1.Enabled = state;
+			toolStrip1.Enabled = state;
+			MenuBar.Enabled = state;
+		}
+
+		private void ProgFile(bool deleteFile = false)
+		{
+			showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+			if (!btn_FlashCPU.Visible)
+			{
+				return;
+			}
+			string text = "";
+			_can = null;
+			if (IsInterconnectFileActiveNow())
+			{
+				_timer100m.Stop();
+				FunctionDuringProgramming(state: false);
+				using (bgW_Flashing = new BackgroundWorker())
+				{
+					ic.SetBackgroundWorker(bgW_Flashing);
+					bgW_Flashing.WorkerReportsProgress = true;
+					bgW_Flashing.WorkerSupportsCancellation = true;
+					if (deleteFile)
+					{
+						bgW_Flashing.DoWork += ic.DeleteFile;
+					}
+					else
+					{
+						bgW_Flashing.DoWork += ic.FlashFile;
+					}
+					bgW_Flashing.ProgressChanged += bgW_Flashing_ProgressChanged;
+					bgW_Flashing.RunWorkerCompleted += bgW_Flashing_RunWorkerCompleted;
+					// The main flashing procedure happens here /!\
+					bgW_Flashing.RunWorkerAsync();
+				}
+			}
+			else if (_DownLoader.CheckFile(Properties.Settings.Default.LastFile))
+			{
+				if (!cBx_internal.Checked && !cBx_external.Checked)
+				{
+					text = strings.PROGRAM_FILE_CHOOSE_MEMORY;
+					MessageBox.Show(text, strings.SELECTION_MISSING, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					return;
+				}
+				text = strings.FROM_FILE + " " + Properties.Settings.Default.LastFile + Environment.NewLine;
+                if (cBx_internal.Checked && cBx_external.Checked)
+                {
+                    text += strings.FLASH_INT_EXT_MEMORY;
+                }
+                else if (cBx_external.Checked)
+                {
+                    text += strings.FLASH_EXT_MEMORY;
+                }
+                else
+                {
+                    text += strings.FLASH_INT_MEMORY;
+                }
+
+                DialogResult dialogResult;
+                if (!autoProgram)
+				{
+					dialogResult = MessageBox.Show(text, strings.CONFIRMATION, MessageBoxButtons.YesNo);
+				}
+				else
+				{
+					dialogResult = DialogResult.Yes;
+				}
+				if (dialogResult == DialogResult.Yes)
+				{
+					_timer100m.Stop();
+					FunctionDuringProgramming(state: false);
+					_DownLoader.canSpeed = combo_canSpeed.Text;
+					using (bgW_Flashing = new BackgroundWorker())
+					{
+						_DownLoader.SetBackgroundWorker(bgW_Flashing, _DownLoadMode, tbx_CANID.Text, tbx_WTProgID.Text);
+						bgW_Flashing.WorkerReportsProgress = true;
+						bgW_Flashing.WorkerSupportsCancellation = true;
+						bgW_Flashing.DoWork += _DownLoader.FlashFile;
+						bgW_Flashing.ProgressChanged += bgW_Flashing_ProgressChanged;
+						bgW_Flashing.RunWorkerCompleted += bgW_Flashing_RunWorkerCompleted;
+						bgW_Flashing.RunWorkerAsync();
+					}
+				}
+			}
+			else
+			{
+				text = strings.FILE_SELECTION_INVALID;
+				MessageBox.Show(text, strings.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+		}
+
+		private void bgW_Flashing_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		{
+			if (e.ProgressPercentage >= 100)
+			{
+				bgW_Flashing.CancelAsync();
+				StatusText.Text = (e.UserState as string);
+			}
+			else
+			{
+				prgBar.Value = e.ProgressPercentage;
+				StatusText.Text = (e.UserState as string);
+			}
+			ResetCanIdsOnBus();
+		}
+
+		private void bgW_Flashing_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			FunctionDuringProgramming(state: true);
+			prgBar.Value = 0;
+			_can = new CAN(combo_canSpeed.Text);
+			_DownLoader.ClosePort();
+			_timer100m.Start();
+			if (StatusText.Text != strings.FILE_SUCCESSFULLY_PROGRAMMED)
+			{
+				MessageBox.Show(strings.FILE_NOT_SUCCESSFULLY_PROGRAMMED + "!\n" + StatusText.Text, strings.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+			else if (autoClose)
+			{
+				Close();
+			}
+		}
+
+		private void rbn_FlashMode_CheckedChanged(object sender, EventArgs e)
+		{
+			_DownLoadMode.SetMode(rBt_firmware.Checked);
+		}
+
+		private void cBx_flashStore_CheckedChanged(object sender, EventArgs e)
+		{
+			_DownLoadMode.SetFlashToStore(cBx_internal.Checked, cBx_external.Checked);
+		}
+
+		private void cBx_checkFlashProcess_CheckedChanged(object sender, EventArgs e)
+		{
+			_DownLoadMode.ValidateFlashing(cBx_checkFlashProcess.Checked);
+		}
+
+		private void cBx_ResetCPU_CheckedChanged(object sender, EventArgs e)
+		{
+			_DownLoadMode.SetCPUReset(cBx_ResetCPU.Checked);
+		}
+
+		private void combo_Speed_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			Properties.Settings.Default.Baudrate = (combo_Speed.SelectedItem as string);
+			Properties.Settings.Default.Save();
+		}
+
+		private void listView1_SelectedIndexChanged()
+		{
+		}
+
+		private void groupBox3_Enter(object sender, EventArgs e)
+		{
+		}
+
+		private Dictionary<string, string> DoTempZipIfIoTSCPUpdate()
+		{
+			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			bool flag = false;
+			foreach (ListViewItem item in listView1.Items)
+			{
+				if (item.Selected)
+				{
+					string text = item.Text;
+					if ((File.GetAttributes(item.SubItems[1].Text + "\\" + item.SubItems[0].Text) & FileAttributes.Directory) == FileAttributes.Directory)
+					{
+						flag = true;
+					}
+					else if (text.Contains(".zip"))
+					{
+						flag = true;
+					}
+				}
+			}
+			if (flag)
+			{
+				foreach (ListViewItem item2 in listView1.Items)
+				{
+					if (!item2.Selected)
+					{
+						continue;
+					}
+					string text2 = item2.Text;
+					if ((File.GetAttributes(item2.SubItems[1].Text + "\\" + item2.SubItems[0].Text) & FileAttributes.Directory) == FileAttributes.Directory)
+					{
+						string text3 = Path.Combine(Path.GetTempPath(), text2 + ".zip");
+						using (ZipFile zipFile = new ZipFile())
+						{
+							zipFile.AddDirectory(Path.Combine(item2.SubItems[1].Text, text2), "");
+							zipFile.Save(text3);
+						}
+						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), text3);
+					}
+					else if (text2.Contains(".zip"))
+					{
+						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), Path.Combine(item2.SubItems[1].Text, text2));
+					}
+					else
+					{
+						string text4 = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(text2) + ".zip");
+						using (ZipFile zipFile2 = new ZipFile())
+						{
+							zipFile2.AddFile(Path.Combine(item2.SubItems[1].Text, text2), "");
+							zipFile2.Save(text4);
+						}
+						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), text4);
+					}
+				}
+			}
+			return dictionary;
+		}
+
+		private void button1_Click_1(object sender, EventArgs e)
+		{
+			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			if (listView1.SelectedIndices.Count == 0)
+			{
+				MessageBox.Show(strings.IOT_NO_FILE, strings.IOT_NO_FILE, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
+			}
+			Dictionary<string, FlashInfo[]> dictionary2 = new Dictionary<string, FlashInfo[]>();
+			bool flag = false;
+			if (!cb_GenerateProemion.Checked)
+			{
+				dictionary = DoTempZipIfIoTSCPUpdate();
+			}
+			foreach (ListViewItem item in listView1.Items)
+			{
+				if (item.Selected)
+				{
+					string text = item.Text;
+					string key = Path.Combine(item.SubItems[1].Text, text);
+					if (dictionary.ContainsKey(key) && !cb_GenerateProemion.Checked)
+					{
+						dictionary2.Add(dictionary[key], GetJsonSCPUpdateInfo(dictionary[key]));
+					}
+					else if (item.SubItems[0].Text.Contains(".zip"))
+					{
+						JSON_ZipProemion jSON_ZipProemion = new JSON_ZipProemion();
+						jSON_ZipProemion.ConfirmText_64byte = tb_iot_ctext.Text;
+						jSON_ZipProemion.File = item.SubItems[0].Text;
+						dictionary2.Add(item.SubItems[1].Text + "\\" + item.SubItems[0].Text, new FlashInfo[1]
+						{
+						new FlashInfo(jSON_ZipProemion)
+						});
+					}
+					else
+					{
+						readSRecFile readFileForCPU4Serial = new readSRecFile(text);
+						dictionary2.Add(item.SubItems[1].Text + "\\" + text, WTNetLoader.GetFlashFileInfo(item.SubItems[1].Text + "\\" + text, _DownLoadMode, ref readFileForCPU4Serial));
+						if (!readFileForCPU4Serial.dataFound)
+						{
+							flag = true;
+						}
+					}
+				}
+			}
+			if (flag)
+			{
+				MessageBox.Show(strings.IOT_UNKNOW_CPU, strings.IOT_NO_FILE, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
+			string text2 = "";
+			if (!cb_GenerateProemion.Checked)
+			{
+				SaveFileDialog saveFileDialog = new SaveFileDialog();
+				saveFileDialog.Filter = "zip files (*.zip)|*.zip";
+				saveFileDialog.FilterIndex = 2;
+				saveFileDialog.RestoreDirectory = true;
+				saveFileDialog.FileName = DateTime.Now.ToString("yyyyMMdd_HHmmss");
+				saveFileDialog.FileName += "_IoT_FirmwareUpdate_";
+				saveFileDialog.InitialDirectory = Properties.Settings.Default.LastPath;
+				if (dictionary2.Count == 1)
+				{
+					saveFileDialog.FileName += Path.GetFileName(dictionary2.Keys.FirstOrDefault().Replace(".mot", ".zip").Replace(".bin", ".zip"));
+				}
+				else
+				{
+					saveFileDialog.FileName += "multipleFiles";
+				}
+				if (saveFileDialog.ShowDialog() == DialogResult.OK)
+				{
+					text2 = saveFileDialog.FileName;
+					Properties.Settings.Default.LastPath = Path.GetDirectoryName(saveFileDialog.FileName);
+					Properties.Settings.Default.Save();
+				}
+			}
+			else
+			{
+				FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
+				folderBrowserDialog.SelectedPath = Properties.Settings.Default.LastPath;
+				folderBrowserDialog.Description = "Choose path to export";
+				if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
+				{
+					text2 = folderBrowserDialog.SelectedPath;
+					text2 = Path.Combine(text2, "update01.usr");
+					Properties.Settings.Default.LastPath = folderBrowserDialog.SelectedPath;
+					Properties.Settings.Default.Save();
+				}
+			}
+			if (text2 != "")
+			{
+				string text3 = text2;
+				string text4 = Path.GetDirectoryName(text2) + "\\FlashFile.json";
+				string jsonFlashInfo = GetJsonFlashInfo(dictionary2);
+				if (jsonFlashInfo == "")
+				{
+					richTextBox1.Text = strings.IOT_GEN_ERROR;
+					return;
+				}
+				richTextBox1.Text = jsonFlashInfo;
+				int num = 10240;
+				string text5 = "";
+				if (cb_GenerateProemion.Checked)
+				{
+					string text6 = text3.Replace(' ', '|');
+					dynamic val = JObject.Parse(jsonFlashInfo);
+					text6 += string.Format(" :{0}: {1}", val.ConfirmText_64byte.Value.Replace(' ', '|'), num);
+					int num2 = 0;
+					while (num2 != val.Files.Count)
+					{
+						int num3 = num2;
+						for (int i = 0; i < val.Files.Count; i++)
+						{
+							if (num2 == val.Files[i].FileNumber4Order.Value)
+							{
+								foreach (string key2 in dictionary2.Keys)
+								{
+									if (key2.Contains(val.Files[i].FileName.Value))
+									{
+										text6 += string.Format(" {0}", key2.Replace(' ', '|'));
+										num2++;
+										text5 += string.Format("File {0}: {1}\n", i, Path.GetFileName(key2));
+									}
+								}
+								break;
+							}
+						}
+						if (num2 == num3)
+						{
+							break;
+						}
+					}
+					richTextBox1.Text += "\n\nStarting LZO Packer\nPlease wait...\n";
+					Application.DoEvents();
+					Process process = new Process
+					{
+						StartInfo = new ProcessStartInfo
+						{
+							FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "LZO_MotPacker.exe"),
+							Arguments = text6,
+							UseShellExecute = false,
+							RedirectStandardOutput = true,
+							CreateNoWindow = false
+						}
+					};
+					process.Start();
+					string text7 = "";
+					while (!process.StandardOutput.EndOfStream)
+					{
+						text7 = "\n\n" + process.StandardOutput.ReadToEnd();
+					}
+					System.IO.FileInfo fileInfo = new System.IO.FileInfo(text3);
+					string text8 = text3.Replace("update01", fileInfo.Length.ToString("X8"));
+					File.Delete(text8);
+					File.Move(text3, text8);
+					richTextBox1.Text += text7.Replace("update01", fileInfo.Length.ToString("X8"));
+					using (StreamWriter streamWriter = new StreamWriter(text8.Replace(".usr", "_FileInformation.txt")))
+					{
+						streamWriter.Write(text5);
+						if (val.ConfirmText_64byte.Value != "")
+						{
+							streamWriter.Write(string.Format("\nConfirmation Text: \"{0}\"\n", val.ConfirmText_64byte.Value));
+						}
+						streamWriter.Write(string.Format("\nUpdate File Size: {0}={1:0.0#kB}", fileInfo.Length.ToString("X8"), fileInfo.Length / 1024.0));
+					}
+				}
+				else
+				{
+					File.WriteAllText(text4, jsonFlashInfo);
+					using (ZipFile zipFile2 = new ZipFile())
+					{
+						zipFile2.AddFile(text4, "");
+						foreach (KeyValuePair<string, FlashInfo[]> item3 in dictionary2)
+						{
+							zipFile2.AddFile(item3.Key, "");
+						}
+						zipFile2.Save(text3);
+					}
+				}
+			}
+		}
+
+		public static string RandomString(int length)
+		{
+			const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+			byte[] data = new byte[length];
+			using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+			{
+				rng.GetBytes(data);
+			}
+			return new string(data.Select((byte b) => chars[b % chars.Length]).ToArray());
+		}
+
+		private string GeneratePepperString(char[] salt, char[] txt)
+		{
+			byte[] array = new byte[txt.Length];
+			char[] array2 = "PEPPER_KEY_PLACEHOLDER".ToArray();
+			int num = 0;
+			int num2 = 0;
+			while (true)
+			{
+				if (num2 < txt.Length)
+				{
+                    byte b = (byte)(salt[num2] + 2 + array2[num]);
+                    array[num2] = (byte)(b ^ txt[num2]);
+                    num++;
+					if (num >= array2.Length)
+					{
+						num = 0;
+					}
+					num2++;
+					continue;
+				}
+                string result = string.Concat(Array.ConvertAll(array, (byte x) => x.ToString("X2")));
+				return result;
+			}
+		}
+
+		public static byte[] StrToByteArray(string str)
+		{
+			Dictionary<string, byte> dictionary = new Dictionary<string, byte>();
+			for (int i = 0; i <= 255; i++)
+			{
+				dictionary.Add(i.ToString("X2"), (byte)i);
+			}
+			List<byte> list = new List<byte>();
+			for (int i = 0; i < str.Length; i += 2)
+			{
+				list.Add(dictionary[str.Substring(i, 2)]);
+			}
+			return list.ToArray();
+		}
+
+		private string Decode(char[] salt, string txt)
+		{
+			byte[] array = StrToByteArray(txt);
+			byte[] array2 = new byte[array.Length];
+			char[] array3 = "PEPPER_KEY_PLACEHOLDER".ToArray();
+			int num = 0;
+			int num2 = 0;
+			while (true)
+			{
+				if (num2 < array.Length)
+				{
+
+				    byte b = (byte)(salt[num2] + 2 + array3[num]);
+				    array2[num2] = (byte)(b ^ array[num2]);
+					num++;
+					if (num >= array3.Length)
+					{
+						num = 0;
+					}
+					num2++;
+					continue;
+				}
+				return Encoding.UTF8.GetString(array2);
+			}
+		}
+
+		private FlashInfo[] GetJsonSCPUpdateInfo(string File)
+		{
+			JSON_SCPUpdateInfo jSON_SCPUpdateInfo = new JSON_SCPUpdateInfo();
+			jSON_SCPUpdateInfo.ConfirmText_64byte = tb_iot_ctext.Text;
+			jSON_SCPUpdateInfo.File = Path.GetFileName(File);
+			string text = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user?", "User?", Properties.Settings.Default.SCPUpdateUser)));
+			string settings = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user password?", "Password?", Properties.Settings.Default.SCPUpdatePW)));
+			string value = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("IP address?", "IP?", Properties.Settings.Default.SCPUpdateIP)));
+			string value2 = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("Path to copy file?", "IP?", Properties.Settings.Default.SCPUpdatePath)));
+			string text2;
+			if (settings.Length < text.Length)
+			{
+				text2 = RandomString(text.Length);
+			}
+			else
+			{
+				text2 = RandomString(settings.Length);
+			}
+			jSON_SCPUpdateInfo.IP = value;
+			jSON_SCPUpdateInfo.path = value2;
+			jSON_SCPUpdateInfo.User = GeneratePepperString(text2.ToArray(), text.ToArray());
+			jSON_SCPUpdateInfo.PWD = GeneratePepperString(text2.ToArray(), settings.ToArray());
+			jSON_SCPUpdateInfo.Salt = text2;
+			jSON_SCPUpdateInfo.copyEndsJobs = cmbBox_scpCopyControl.Text;
+			string text3 = Decode(text2.ToArray(), jSON_SCPUpdateInfo.PWD);
+			if (!settings.Contains(text3))
+			{
+				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+			string text4 = Decode(text2.ToArray(), jSON_SCPUpdateInfo.User);
+			if (!text.Contains(text4))
+			{
+				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+			Properties.Settings.Default.SCPUpdateUser = text;
+			Properties.Settings.Default.SCPUpdatePW = settings;
+			Properties.Settings.Default.Save();
+			return new FlashInfo[1]
+			{
+			new FlashInfo(jSON_SCPUpdateInfo)
+			};
+		}
+
+		private string GetJsonFlashInfo(Dictionary<string, FlashInfo[]> dicFiles)
+		{
+			JSON_FlashFileInfo jSON_FlashFileInfo = new JSON_FlashFileInfo();
+			try
+			{
+				if (tb_iot_cid.Text == "" && tb_iot_ctext.Text == "")
+				{
+					MessageBox.Show(strings.IOT_NO_CONFIRMATION, strings.IOT, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				}
+				if (tb_iot_cid.Text != "")
+				{
+					jSON_FlashFileInfo.ConfirmDevice = "WTHING@" + tb_iot_cid.Text;
+				}
+				jSON_FlashFileInfo.ConfirmText_64byte = tb_iot_ctext.Text.Replace("\\n", "\n");
+				jSON_FlashFileInfo.RetryOnError = Convert.ToInt16(tb_iot_aretry.Text);
+			}
+			catch
+			{
+				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT_GEN_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return "";
+			}
+			int num = 0;
+			foreach (KeyValuePair<string, FlashInfo[]> dicFile in dicFiles)
+			{
+				FlashFile flashFile;
+				FlashInfo flashInfo = dicFile.Value[0];
+				if (flashInfo.type == FlashInfoType.MOT || flashInfo.type == FlashInfoType.ESP32)
+				{
+					flashFile = new FlashFile(num, "MOT");
+					flashFile.FileName = Path.GetFileName(dicFile.Key);
+					string text = "";
+					string text2 = "";
+					FlashInfo[] value = dicFile.Value;
+					foreach (FlashInfo flashInfo2 in value)
+					{
+						try
+						{
+							text2 = Encoding.UTF8.GetString(new byte[1]
+							{
+							 flashInfo2.srec.memory[(ulong)(7u + flashInfo2.offset)]
+							}) + Encoding.UTF8.GetString(new byte[1]
+							{
+							 flashInfo2.srec.memory[(ulong)(8u + flashInfo2.offset)]
+							}) + Encoding.UTF8.GetString(new byte[1]
+							{
+							 flashInfo2.srec.memory[(ulong)(9u + flashInfo2.offset)]
+							});
+						}
+						catch
+						{
+						}
+						if (text2 == "QUALAREL")
+						{
+							text = flashInfo2.srec.memory[5].ToString();
+							break;
+						}
+					}
+					if (dicFile.Value[0].type == FlashInfoType.ESP32)
+					{
+						flashFile.Address = "ESP32";
+					}
+					else if (!cb_GenerateProemion.Checked)
+					{
+						string value2 = Interaction.InputBox("Verify CanID " + Path.GetFileName(dicFile.Key), "CanID", "CAN0:" + text);
+						flashFile.Address = "WTHING@" + value2;
+					}
+					else
+					{
+						flashFile.Address = "";
+					}
+				}
+				else
+				{
+					if (flashInfo.type == FlashInfoType.ZIP_PROEMION)
+					{
+						flashFile = new FlashFile(num, FlashInfoType.ZIP_PROEMION.ToString());
+					}
+					else
+					{
+						flashFile = new FlashFile(flashInfo.scpFile.User, flashInfo.scpFile.Salt, flashInfo.scpFile.IP, flashInfo.scpFile.path, flashInfo.scpFile.PWD, num, flashInfo.scpFile.copyEndsJobs);
+					}
+					flashFile.FileName = Path.GetFileName(dicFile.Key);
+				}
+				if (dicFiles.Count > 1)
+				{
+					string value2 = Interaction.InputBox("Verify Order\n " + Path.GetFileName(dicFile.Key), "FileOrder", num.ToString());
+					try
+					{
+						flashFile.FileNumber4Order = Convert.ToInt16(value2);
+					}
+					catch
+					{
+						MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT_GEN_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						return "";
+					}
+				}
+				int num2 = 0;
+				FlashInfo[] value3 = dicFile.Value;
+				foreach (FlashInfo flashInfo3 in value3)
+				{
+					FlashFileBlocks flashFileBlocks = new FlashFileBlocks(num2);
+					if (flashInfo3.type == FlashInfoType.MOT)
+					{
+						if (flashInfo3.srec.dataFound && flashInfo3.doFlash)
+						{
+							flashFileBlocks.FlashStart = flashInfo3.srec.lowest_address;
+							flashFileBlocks.FlashEnd = flashInfo3.srec.highest_address + 257;
+							flashFile.Blocks.Add(flashFileBlocks);
+							num2++;
+						}
+					}
+					else
+					{
+						num2++;
+					}
+				}
+				num++;
+				jSON_FlashFileInfo.Files.Add(flashFile);
+			}
+			dynamic val = JObject.Parse(JSONHelper.ToJSON(jSON_FlashFileInfo));
+			foreach (dynamic item in val["Files"])
+			{
+				if (item["type"].ToString() == FlashInfoType.MOT.ToString() || item["type"].ToString() == FlashInfoType.ZIP_PROEMION.ToString())
+				{
+					item["Salt"].Parent.Remove();
+					item["Path"].Parent.Remove();
+					item["PWD"].Parent.Remove();
+					item["User"].Parent.Remove();
+					item["SCPEndControl"].Parent.Remove();
+					if (cb_IoTLight.Checked || cb_GenerateProemion.Checked)
+					{
+						item["Blocks"].Parent.Remove();
+						item["BootloaderStartTimeOut"].Parent.Remove();
+						item["type"].Parent.Remove();
+						if (cb_GenerateProemion.Checked)
+						{
+							item["LinkLight"].Parent.Remove();
+							item["Address"].Parent.Remove();
+							item["FSize"].Parent.Remove();
+							try
+							{
+								val["RetryOnError"].Parent.Remove();
+								val["ConfirmDevice"].Parent.Remove();
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+				else
+				{
+					item["LinkLight"].Parent.Remove();
+					item["FSize"].Parent.Remove();
+					item["BootloaderStartTimeOut"].Parent.Remove();
+					item["Blocks"].Parent.Remove();
+				}
+			}
+			return val.ToString();
+		}
+
+		private void tb_iot_aretry_TextChanged(object sender, EventArgs e)
+		{
+			if (tb_iot_aretry.Text == "")
+			{
+				return;
+			}
+			int retry;
+			try
+			{
+				retry = Convert.ToInt16(tb_iot_aretry.Text);
+				if (retry > 9)
+				{
+					retry = 9;
+				}
+				if (retry < 0)
+				{
+					retry = 0;
+				}
+			}
+			catch
+			{
+				retry = 0;
+			}
+			tb_iot_aretry.Text = Convert.ToString(retry);
+		}
+
+		private void listView1_DragDrop(object sender, DragEventArgs e)
+		{
+			string[] array = (string[])e.Data.GetData(DataFormats.FileDrop);
+			foreach (string file in array)
+			{
+				AddFile(file);
+			}
+		}
+
+		private void listView1_DragEnter(object sender, DragEventArgs e)
+		{
+			if (e.Data.GetDataPresent(DataFormats.FileDrop))
+			{
+				e.Effect = DragDropEffects.All;
+			}
+			else
+			{
+				e.Effect = DragDropEffects.None;
+			}
+		}
+
+		private void button1_DragEnter(object sender, DragEventArgs e)
+		{
+			if (e.Data.GetDataPresent(DataFormats.FileDrop))
+			{
+				e.Effect = DragDropEffects.All;
+			}
+			else
+			{
+				e.Effect = DragDropEffects.None;
+			}
+		}
+
+		private void button1_DragDrop(object sender, DragEventArgs e)
+		{
+		}
+
+		private void combo_canSpeed_SelectedIndexChanged(object sender, EventArgs e)
+		{
+		}
+
+		private void cb_GenerateProemion_CheckedChanged(object sender, EventArgs e)
+		{
+			tb_iot_aretry.Enabled = !cb_GenerateProemion.Checked;
+			tb_iot_cid.Enabled = !cb_GenerateProemion.Checked;
+			cb_IoTLight.Enabled = !cb_GenerateProemion.Checked;
+			if (cb_GenerateProemion.Checked)
+			{
+				cb_IoTLight.Checked = false;
+			}
+			tb_iot_cid.Text = "";
+			label11.Visible = !cb_GenerateProemion.Checked;
+			showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+		}
+
+		private void cb_IoTLight_CheckedChanged(object sender, EventArgs e)
+		{
+			cb_GenerateProemion.Enabled = !cb_IoTLight.Checked;
+			if (cb_IoTLight.Checked)
+			{
+				cb_GenerateProemion.Checked = false;
+			}
+		}
+
+		private void cmbBox_scpCopyControl_SelectedIndexChanged(object sender, EventArgs e)
+		{
+		}
+
+		private void cmbBox_scpCopyControl_EnabledChanged(object sender, EventArgs e)
+		{
+			cmbBox_scpCopyControl.Text = "WTNet control";
+		}
+
+		private void tbx_CANID_TextChanged(object sender, EventArgs e)
+		{
+		}
+
+		private void combo_usbCANPort_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			Properties.Settings.Default.CANPort = combo_usbCANPort.Text;
+			Properties.Settings.Default.Save();
+			_can = new CAN(combo_canSpeed.Text);
+			if (!ComPortBox.Text.Contains("COM"))
+			{
+				infoDelay = 5;
+				StatusText.Text = _can.canPortName;
+			}
+		}
+
+		private void combo_usbCANPort_Click(object sender, EventArgs e)
+		{
+		}
+
+		private void löschenAmGerätToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			ProgFile(deleteFile: true);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && components != null)
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			components = new System.ComponentModel.Container();
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(MainScreen));
+			BigSplitContainer = new SplitContainer();
+			richTextBox1 = new RichTextBox();
+			toolStrip1 = new ToolStrip();
+			toolStripButton1 = new ToolStripButton();
+			toolStripSeparator2 = new ToolStripSeparator();
+			toolStripLabel1 = new ToolStripLabel();
+			btn_FlashCPU = new ToolStripButton();
+			toolStripSeparator3 = new ToolStripSeparator();
+			SeitlicherSplitContainer = new SplitContainer();
+			pictureBox1 = new PictureBox();
+			listView1 = new ListView();
+			EinstellungsPanel = new TabControl();
+			tabPage1 = new TabPage();
+			combo_usbCANPort = new ComboBox();
+			label10 = new Label();
+			combo_canSpeed = new ComboBox();
+			label5 = new Label();
+			combo_Speed = new ComboBox();
+			label3 = new Label();
+			ComPortBox = new ComboBox();
+			label2 = new Label();
+			tabPage2 = new TabPage();
+			groupBox3 = new GroupBox();
+			label7 = new Label();
+			tbx_WTProgID = new TextBox();
+			label1 = new Label();
+			tbx_CANID = new TextBox();
+			tBx_retry = new TextBox();
+			label4 = new Label();
+			groupBox2 = new GroupBox();
+			cBx_checkFlashProcess = new CheckBox();
+			cBx_ResetCPU = new CheckBox();
+			rBt_WTMode = new RadioButton();
+			rBt_firmware = new RadioButton();
+			groupBox1 = new GroupBox();
+			cBx_external = new CheckBox();
+			cBx_internal = new CheckBox();
+			tabPage3 = new TabPage();
+			groupBox6 = new GroupBox();
+			cmbBox_scpCopyControl = new ComboBox();
+			label6 = new Label();
+			cb_GenerateProemion = new CheckBox();
+			cb_IoTLight = new CheckBox();
+			tb_iot_aretry = new TextBox();
+			label13 = new Label();
+			button1 = new Button();
+			groupBox4 = new GroupBox();
+			label11 = new Label();
+			tb_iot_ctext = new TextBox();
+			tb_iot_cid = new TextBox();
+			label8 = new Label();
+			label9 = new Label();
+			sText = new StatusStrip();
+			prgBar = new ToolStripProgressBar();
+			StatusText = new ToolStripStatusLabel();
+			MenuBar = new MenuStrip();
+			fileToolStripMenuItem = new ToolStripMenuItem();
+			exitToolStripMenuItem = new ToolStripMenuItem();
+			toolStripMenuItem4 = new ToolStripMenuItem();
+			toolStripSeparator1 = new ToolStripSeparator();
+			toolStripMenuItem1 = new ToolStripMenuItem();
+			toolStripMenuItem3 = new ToolStripMenuItem();
+			infoToolStripMenuItem = new ToolStripMenuItem();
+			serialPort1 = new SerialPort(components);
+			backgroundWorker1 = new BackgroundWorker();
+			timer1 = new System.Windows.Forms.Timer(components);
+			contextMenuStrip1 = new ContextMenuStrip(components);
+			toolStripMenuItem2 = new ToolStripMenuItem();
+			((ISupportInitialize)BigSplitContainer).BeginInit();
+			BigSplitContainer.Panel1.SuspendLayout();
+			BigSplitContainer.Panel2.SuspendLayout();
+			BigSplitContainer.SuspendLayout();
+			toolStrip1.SuspendLayout();
+			((ISupportInitialize)SeitlicherSplitContainer).BeginInit();
+			SeitlicherSplitContainer.Panel1.SuspendLayout();
+			SeitlicherSplitContainer.Panel2.SuspendLayout();
+			SeitlicherSplitContainer.SuspendLayout();
+			((ISupportInitialize)pictureBox1).BeginInit();
+			EinstellungsPanel.SuspendLayout();
+			tabPage1.SuspendLayout();
+			tabPage2.SuspendLayout();
+			groupBox3.SuspendLayout();
+			groupBox2.SuspendLayout();
+			groupBox1.SuspendLayout();
+			tabPage3.SuspendLayout();
+			groupBox6.SuspendLayout();
+			groupBox4.SuspendLayout();
+			sText.SuspendLayout();
+			MenuBar.SuspendLayout();
+			SuspendLayout();
+			// BigSplitContainer
+			resources.ApplyResources(BigSplitContainer, "BigSplitContainer");
+			BigSplitContainer.Name = "BigSplitContainer";
+			BigSplitContainer.Panel1.Controls.Add(richTextBox1);
+			BigSplitContainer.Panel1.Controls.Add(toolStrip1);
+			BigSplitContainer.Panel2.Controls.Add(SeitlicherSplitContainer);
+			// richTextBox1
+			resources.ApplyResources(richTextBox1, "richTextBox1");
+			richTextBox1.Name = "richTextBox1";
+			richTextBox1.ReadOnly = true;
+			// toolStrip1
+			toolStrip1.ImageScalingSize = new Size(20, 20);
+			toolStrip1.Items.AddRange(new ToolStripItem[] { toolStripButton1, toolStripSeparator2, toolStripLabel1, btn_FlashCPU, toolStripSeparator3 });
+			resources.ApplyResources(toolStrip1, "toolStrip1");
+			toolStrip1.Name = "toolStrip1";
+			toolStrip1.RenderMode = ToolStripRenderMode.Professional;
+			// toolStripButton1
+			resources.ApplyResources(toolStripButton1, "toolStripButton1");
+			toolStripButton1.Name = "toolStripButton1";
+			toolStripButton1.Click += new EventHandler(toolStripButton1_Click);
+			// toolStripSeparator2
+			toolStripSeparator2.Name = "toolStripSeparator2";
+			resources.ApplyResources(toolStripSeparator2, "toolStripSeparator2");
+			// toolStripLabel1
+			resources.ApplyResources(toolStripLabel1, "toolStripLabel1");
+			toolStripLabel1.Name = "toolStripLabel1";
+			// btn_FlashCPU
+			btn_FlashCPU.Image = Properties.Resources.ram;
+			resources.ApplyResources(btn_FlashCPU, "btn_FlashCPU");
+			btn_FlashCPU.Name = "btn_FlashCPU";
+			btn_FlashCPU.TextDirection = ToolStripTextDirection.Horizontal;
+			btn_FlashCPU.Click += new EventHandler(toolStripButton2_Click);
+			// toolStripSeparator3
+			toolStripSeparator3.Name = "toolStripSeparator3";
+			resources.ApplyResources(toolStripSeparator3, "toolStripSeparator3");
+			// SeitlicherSplitContainer
+			resources.ApplyResources(SeitlicherSplitContainer, "SeitlicherSplitContainer");
+			SeitlicherSplitContainer.FixedPanel = FixedPanel.Panel2;
+			SeitlicherSplitContainer.Name = "SeitlicherSplitContainer";
+			SeitlicherSplitContainer.Panel1.Controls.Add(pictureBox1);
+			SeitlicherSplitContainer.Panel1.Controls.Add(listView1);
+			SeitlicherSplitContainer.Panel2.Controls.Add(EinstellungsPanel);
+			SeitlicherSplitContainer.SizeChanged += new EventHandler(SeitlicherSplitContainer_SizeChanged);
+			// pictureBox1
+			pictureBox1.BackColor = SystemColors.ControlLightLight;
+			resources.ApplyResources(pictureBox1, "pictureBox1");
+			pictureBox1.Image = Properties.Resources.QUALAREL_electronic_Logo;
+			pictureBox1.Name = "pictureBox1";
+			pictureBox1.TabStop = false;
+			// listView1
+			listView1.Activation = ItemActivation.OneClick;
+			listView1.AllowDrop = true;
+			resources.ApplyResources(listView1, "listView1");
+			listView1.FullRowSelect = true;
+			listView1.GridLines = true;
+			listView1.HideSelection = false;
+			listView1.Name = "listView1";
+			listView1.ShowItemToolTips = true;
+			listView1.Sorting = SortOrder.Ascending;
+			listView1.UseCompatibleStateImageBehavior = false;
+			listView1.View = View.Details;
+			listView1.SelectedIndexChanged += new EventHandler(listView1_SelectedIndexChanged);
+			listView1.DragDrop += new DragEventHandler(listView1_DragDrop);
+			listView1.DragEnter += new DragEventHandler(listView1_DragEnter);
+			listView1.MouseUp += new MouseEventHandler(listView1_ClickedOnce);
+			// EinstellungsPanel
+			resources.ApplyResources(EinstellungsPanel, "EinstellungsPanel");
+			EinstellungsPanel.Controls.Add(tabPage1);
+			EinstellungsPanel.Controls.Add(tabPage2);
+			EinstellungsPanel.Controls.Add(tabPage3);
+			EinstellungsPanel.Name = "EinstellungsPanel";
+			EinstellungsPanel.SelectedIndex = 0;
+			EinstellungsPanel.SizeMode = TabSizeMode.FillToRight;
+			// tabPage1
+			resources.ApplyResources(tabPage1, "tabPage1");
+			tabPage1.Controls.Add(combo_usbCANPort);
+			tabPage1.Controls.Add(label10);
+			tabPage1.Controls.Add(combo_canSpeed);
+			tabPage1.Controls.Add(label5);
+			tabPage1.Controls.Add(combo_Speed);
+			tabPage1.Controls.Add(label3);
+			tabPage1.Controls.Add(ComPortBox);
+			tabPage1.Controls.Add(label2);
+			tabPage1.Name = "tabPage1";
+			tabPage1.UseVisualStyleBackColor = true;
+			// combo_usbCANPort
+			resources.ApplyResources(combo_usbCANPort, "combo_usbCANPort");
+			combo_usbCANPort.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_usbCANPort.FormattingEnabled = true;
+			combo_usbCANPort.Items.AddRange(new object[] { resources.GetString("combo_usbCANPort.Items"), resources.GetString("combo_usbCANPort.Items1"), resources.GetString("combo_usbCANPort.Items2"), resources.GetString("combo_usbCANPort.Items3"), resources.GetString("combo_usbCANPort.Items4") });
+			combo_usbCANPort.Name = "combo_usbCANPort";
+			combo_usbCANPort.SelectedIndexChanged += new EventHandler(combo_usbCANPort_SelectedIndexChanged);
+			combo_usbCANPort.Click += new EventHandler(combo_usbCANPort_Click);
+			// label10
+			resources.ApplyResources(label10, "label10");
+			label10.Name = "label10";
+			// combo_canSpeed
+			resources.ApplyResources(combo_canSpeed, "combo_canSpeed");
+			combo_canSpeed.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_canSpeed.FormattingEnabled = true;
+			combo_canSpeed.Name = "combo_canSpeed";
+			combo_canSpeed.SelectedIndexChanged += new EventHandler(combo_canSpeed_SelectedIndexChanged);
+			// label5
+			resources.ApplyResources(label5, "label5");
+			label5.Name = "label5";
+			// combo_Speed
+			resources.ApplyResources(combo_Speed, "combo_Speed");
+			combo_Speed.DropDownStyle = ComboBoxStyle.DropDownList;
+			combo_Speed.FormattingEnabled = true;
+			combo_Speed.Name = "combo_Speed";
+			combo_Speed.SelectedIndexChanged += new EventHandler(combo_Speed_SelectedIndexChanged);
+			// label3
+			resources.ApplyResources(label3, "label3");
+			label3.Name = "label3";
+			// ComPortBox
+			resources.ApplyResources(ComPortBox, "ComPortBox");
+			ComPortBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			ComPortBox.FormattingEnabled = true;
+			ComPortBox.Name = "ComPortBox";
+			ComPortBox.DropDown += new EventHandler(ComPortBox_DropDown);
+			ComPortBox.SelectedIndexChanged += new EventHandler(ComPortBox_SelectedIndexChanged);
+			// label2
+			resources.ApplyResources(label2, "label2");
+			label2.Name = "label2";
+			// tabPage2
+			resources.ApplyResources(tabPage2, "tabPage2");
+			tabPage2.Controls.Add(groupBox3);
+			tabPage2.Controls.Add(groupBox2);
+			tabPage2.Controls.Add(groupBox1);
+			tabPage2.Name = "tabPage2";
+			tabPage2.UseVisualStyleBackColor = true;
+			// groupBox3
+			resources.ApplyResources(groupBox3, "groupBox3");
+			groupBox3.Controls.Add(label7);
+			groupBox3.Controls.Add(tbx_WTProgID);
+			groupBox3.Controls.Add(label1);
+			groupBox3.Controls.Add(tbx_CANID);
+			groupBox3.Controls.Add(tBx_retry);
+			groupBox3.Controls.Add(label4);
+			groupBox3.Name = "groupBox3";
+			groupBox3.TabStop = false;
+			groupBox3.Enter += new EventHandler(groupBox3_Enter);
+			// label7
+			resources.ApplyResources(label7, "label7");
+			label7.Name = "label7";
+			// tbx_WTProgID
+			resources.ApplyResources(tbx_WTProgID, "tbx_WTProgID");
+			tbx_WTProgID.Name = "tbx_WTProgID";
+			// label1
+			resources.ApplyResources(label1, "label1");
+			label1.Name = "label1";
+			// tbx_CANID
+			resources.ApplyResources(tbx_CANID, "tbx_CANID");
+			tbx_CANID.Name = "tbx_CANID";
+			tbx_CANID.TextChanged += new EventHandler(tbx_CANID_TextChanged);
+			// tBx_retry
+			resources.ApplyResources(tBx_retry, "tBx_retry");
+			tBx_retry.Name = "tBx_retry";
+			tBx_retry.TextChanged += new EventHandler(textBox1_TextChanged);
+			// label4
+			resources.ApplyResources(label4, "label4");
+			label4.Name = "label4";
+			// groupBox2
+			resources.ApplyResources(groupBox2, "groupBox2");
+			groupBox2.Controls.Add(cBx_checkFlashProcess);
+			groupBox2.Controls.Add(cBx_ResetCPU);
+			groupBox2.Controls.Add(rBt_WTMode);
+			groupBox2.Controls.Add(rBt_firmware);
+			groupBox2.Name = "groupBox2";
+			groupBox2.TabStop = false;
+			// cBx_checkFlashProcess
+			resources.ApplyResources(cBx_checkFlashProcess, "cBx_checkFlashProcess");
+			cBx_checkFlashProcess.Name = "cBx_checkFlashProcess";
+			cBx_checkFlashProcess.UseVisualStyleBackColor = true;
+			cBx_checkFlashProcess.CheckedChanged += new EventHandler(cBx_checkFlashProcess_CheckedChanged);
+			// cBx_ResetCPU
+			resources.ApplyResources(cBx_ResetCPU, "cBx_ResetCPU");
+			cBx_ResetCPU.Name = "cBx_ResetCPU";
+			cBx_ResetCPU.UseVisualStyleBackColor = true;
+			cBx_ResetCPU.CheckedChanged += new EventHandler(cBx_ResetCPU_CheckedChanged);
+			// rBt_WTMode
+			resources.ApplyResources(rBt_WTMode, "rBt_WTMode");
+			rBt_WTMode.Name = "rBt_WTMode";
+			rBt_WTMode.TabStop = true;
+			rBt_WTMode.UseVisualStyleBackColor = true;
+			rBt_WTMode.CheckedChanged += new EventHandler(rbn_FlashMode_CheckedChanged);
+			// rBt_firmware
+			resources.ApplyResources(rBt_firmware, "rBt_firmware");
+			rBt_firmware.Name = "rBt_firmware";
+			rBt_firmware.TabStop = true;
+			rBt_firmware.UseVisualStyleBackColor = true;
+			rBt_firmware.CheckedChanged += new EventHandler(rbn_FlashMode_CheckedChanged);
+			// groupBox1
+			resources.ApplyResources(groupBox1, "groupBox1");
+			groupBox1.Controls.Add(cBx_external);
+			groupBox1.Controls.Add(cBx_internal);
+			groupBox1.Name = "groupBox1";
+			groupBox1.TabStop = false;
+			// cBx_external
+			resources.ApplyResources(cBx_external, "cBx_external");
+			cBx_external.Name = "cBx_external";
+			cBx_external.UseVisualStyleBackColor = true;
+			cBx_external.CheckedChanged += new EventHandler(cBx_flashStore_CheckedChanged);
+			// cBx_internal
+			resources.ApplyResources(cBx_internal, "cBx_internal");
+			cBx_internal.Name = "cBx_internal";
+			cBx_internal.UseVisualStyleBackColor = true;
+			cBx_internal.CheckedChanged += new EventHandler(cBx_flashStore_CheckedChanged);
+			// tabPage3
+			tabPage3.Controls.Add(groupBox6);
+			tabPage3.Controls.Add(button1);
+			tabPage3.Controls.Add(groupBox4);
+			resources.ApplyResources(tabPage3, "tabPage3");
+			tabPage3.Name = "tabPage3";
+			tabPage3.UseVisualStyleBackColor = true;
+			// groupBox6
+			resources.ApplyResources(groupBox6, "groupBox6");
+			groupBox6.Controls.Add(cmbBox_scpCopyControl);
+			groupBox6.Controls.Add(label6);
+			groupBox6.Controls.Add(cb_GenerateProemion);
+			groupBox6.Controls.Add(cb_IoTLight);
+			groupBox6.Controls.Add(tb_iot_aretry);
+			groupBox6.Controls.Add(label13);
+			groupBox6.Name = "groupBox6";
+			groupBox6.TabStop = false;
+			// cmbBox_scpCopyControl
+			resources.ApplyResources(cmbBox_scpCopyControl, "cmbBox_scpCopyControl");
+			cmbBox_scpCopyControl.DropDownStyle = ComboBoxStyle.DropDownList;
+			cmbBox_scpCopyControl.FormattingEnabled = true;
+			cmbBox_scpCopyControl.Items.AddRange(new object[] { resources.GetString("cmbBox_scpCopyControl.Items"), resources.GetString("cmbBox_scpCopyControl.Items1") });
+			cmbBox_scpCopyControl.Name = "cmbBox_scpCopyControl";
+			cmbBox_scpCopyControl.SelectedIndexChanged += new EventHandler(cmbBox_scpCopyControl_SelectedIndexChanged);
+			cmbBox_scpCopyControl.EnabledChanged += new EventHandler(cmbBox_scpCopyControl_EnabledChanged);
+			// label6
+			resources.ApplyResources(label6, "label6");
+			label6.Name = "label6";
+			// cb_GenerateProemion
+			resources.ApplyResources(cb_GenerateProemion, "cb_GenerateProemion");
+			cb_GenerateProemion.Name = "cb_GenerateProemion";
+			cb_GenerateProemion.UseVisualStyleBackColor = true;
+			cb_GenerateProemion.CheckedChanged += new EventHandler(cb_GenerateProemion_CheckedChanged);
+			// cb_IoTLight
+			resources.ApplyResources(cb_IoTLight, "cb_IoTLight");
+			cb_IoTLight.Name = "cb_IoTLight";
+			cb_IoTLight.UseVisualStyleBackColor = true;
+			cb_IoTLight.CheckedChanged += new EventHandler(cb_IoTLight_CheckedChanged);
+			// tb_iot_aretry
+			resources.ApplyResources(tb_iot_aretry, "tb_iot_aretry");
+			tb_iot_aretry.Name = "tb_iot_aretry";
+			tb_iot_aretry.TextChanged += new EventHandler(tb_iot_aretry_TextChanged);
+			// label13
+			resources.ApplyResources(label13, "label13");
+			label13.Name = "label13";
+			// button1
+			resources.ApplyResources(button1, "button1");
+			button1.Image = Properties.Resources.ram;
+			button1.Name = "button1";
+			button1.UseVisualStyleBackColor = true;
+			button1.Click += new EventHandler(button1_Click_1);
+			// groupBox4
+			resources.ApplyResources(groupBox4, "groupBox4");
+			groupBox4.Controls.Add(label11);
+			groupBox4.Controls.Add(tb_iot_ctext);
+			groupBox4.Controls.Add(tb_iot_cid);
+			groupBox4.Controls.Add(label8);
+			groupBox4.Controls.Add(label9);
+			groupBox4.Name = "groupBox4";
+			groupBox4.TabStop = false;
+			// label11
+			resources.ApplyResources(label11, "label11");
+			label11.Name = "label11";
+			// tb_iot_ctext
+			resources.ApplyResources(tb_iot_ctext, "tb_iot_ctext");
+			tb_iot_ctext.Name = "tb_iot_ctext";
+			// tb_iot_cid
+			resources.ApplyResources(tb_iot_cid, "tb_iot_cid");
+			tb_iot_cid.Name = "tb_iot_cid";
+			// label8
+			resources.ApplyResources(label8, "label8");
+			label8.Name = "label8";
+			// label9
+			resources.ApplyResources(label9, "label9");
+			label9.Name = "label9";
+			// sText
+			sText.ImageScalingSize = new Size(20, 20);
+			sText.Items.AddRange(new ToolStripItem[] { prgBar, StatusText });
+			resources.ApplyResources(sText, "sText");
+			sText.Name = "sText";
+			// prgBar
+			prgBar.Name = "prgBar";
+			resources.ApplyResources(prgBar, "prgBar");
+			// StatusText
+			StatusText.Name = "StatusText";
+			resources.ApplyResources(StatusText, "StatusText");
+			StatusText.Click += new EventHandler(toolStripStatusLabel1_Click);
+			// MenuBar
+			MenuBar.AllowDrop = true;
+			MenuBar.ImageScalingSize = new Size(20, 20);
+			MenuBar.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, toolStripMenuItem3 });
+			resources.ApplyResources(MenuBar, "MenuBar");
+			MenuBar.Name = "MenuBar";
+			// fileToolStripMenuItem
+			fileToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { exitToolStripMenuItem, toolStripMenuItem4, toolStripSeparator1, toolStripMenuItem1 });
+			fileToolStripMenuItem.Name = "fileToolStripMenuItem";
+			resources.ApplyResources(fileToolStripMenuItem, "fileToolStripMenuItem");
+			// exitToolStripMenuItem
+			exitToolStripMenuItem.Name = "exitToolStripMenuItem";
+			resources.ApplyResources(exitToolStripMenuItem, "exitToolStripMenuItem");
+			exitToolStripMenuItem.Click += new EventHandler(exitToolStripMenuItem_Click);
+			// toolStripMenuItem4
+			toolStripMenuItem4.Name = "toolStripMenuItem4";
+			resources.ApplyResources(toolStripMenuItem4, "toolStripMenuItem4");
+			toolStripMenuItem4.Click += new EventHandler(toolStripMenuItem4_Click);
+			// toolStripSeparator1
+			toolStripSeparator1.Name = "toolStripSeparator1";
+			resources.ApplyResources(toolStripSeparator1, "toolStripSeparator1");
+			// toolStripMenuItem1
+			toolStripMenuItem1.Name = "toolStripMenuItem1";
+			resources.ApplyResources(toolStripMenuItem1, "toolStripMenuItem1");
+			// toolStripMenuItem3
+			toolStripMenuItem3.DropDownItems.AddRange(new ToolStripItem[] { infoToolStripMenuItem });
+			toolStripMenuItem3.Name = "toolStripMenuItem3";
+			resources.ApplyResources(toolStripMenuItem3, "toolStripMenuItem3");
+			// infoToolStripMenuItem
+			infoToolStripMenuItem.Name = "infoToolStripMenuItem";
+			resources.ApplyResources(infoToolStripMenuItem, "infoToolStripMenuItem");
+			infoToolStripMenuItem.Click += new EventHandler(infoToolStripMenuItem_Click);
+			// timer1
+			timer1.Tick += new EventHandler(timer1_Tick);
+			// contextMenuStrip1
+			contextMenuStrip1.ImageScalingSize = new Size(20, 20);
+			contextMenuStrip1.Name = "contextMenuStrip1";
+			resources.ApplyResources(contextMenuStrip1, "contextMenuStrip1");
+			// toolStripMenuItem2
+			toolStripMenuItem2.Name = "toolStripMenuItem2";
+			resources.ApplyResources(toolStripMenuItem2, "toolStripMenuItem2");
+			// MainScreen
+			AllowDrop = true;
+			resources.ApplyResources(this, "$this");
+			AutoScaleMode = AutoScaleMode.Font;
+			Controls.Add(BigSplitContainer);
+			Controls.Add(sText);
+			Controls.Add(MenuBar);
+			MainMenuStrip = MenuBar;
+			Name = "MainScreen";
+			Load += new EventHandler(Form1_Load);
+			Resize += new EventHandler(Form1_Resize);
+			BigSplitContainer.Panel1.ResumeLayout(false);
+			BigSplitContainer.Panel1.PerformLayout();
+			BigSplitContainer.Panel2.ResumeLayout(false);
+			((ISupportInitialize)BigSplitContainer).EndInit();
+			BigSplitContainer.ResumeLayout(false);
+			toolStrip1.ResumeLayout(false);
+			toolStrip1.PerformLayout();
+			SeitlicherSplitContainer.Panel1.ResumeLayout(false);
+			SeitlicherSplitContainer.Panel2.ResumeLayout(false);
+			((ISupportInitialize)SeitlicherSplitContainer).EndInit();
+			SeitlicherSplitContainer.ResumeLayout(false);
+			((ISupportInitialize)pictureBox1).EndInit();
+			EinstellungsPanel.ResumeLayout(false);
+			tabPage1.ResumeLayout(false);
+			tabPage1.PerformLayout();
+			tabPage2.ResumeLayout(false);
+			groupBox3.ResumeLayout(false);
+			groupBox3.PerformLayout();
+			groupBox2.ResumeLayout(false);
+			groupBox2.PerformLayout();
+			groupBox1.ResumeLayout(false);
+			groupBox1.PerformLayout();
+			tabPage3.ResumeLayout(false);
+			groupBox6.ResumeLayout(false);
+			groupBox6.PerformLayout();
+			groupBox4.ResumeLayout(false);
+			groupBox4.PerformLayout();
+			sText.ResumeLayout(false);
+			sText.PerformLayout();
+			MenuBar.ResumeLayout(false);
+			MenuBar.PerformLayout();
+			ResumeLayout(false);
+			PerformLayout();
+		}
+
+		private IContainer components;
+		private StatusStrip sText;
+		private MenuStrip MenuBar;
+		private ToolStripMenuItem fileToolStripMenuItem;
+		private ToolStripMenuItem exitToolStripMenuItem;
+		private SplitContainer BigSplitContainer;
+		private ToolStrip toolStrip1;
+		private SplitContainer SeitlicherSplitContainer;
+		private TabControl EinstellungsPanel;
+		private SerialPort serialPort1;
+		private BackgroundWorker backgroundWorker1;
+		private System.Windows.Forms.Timer timer1;
+		private ToolStripProgressBar prgBar;
+		private ToolStripStatusLabel StatusText;
+		private ToolStripButton toolStripButton1;
+		private ToolStripSeparator toolStripSeparator1;
+		private ToolStripMenuItem toolStripMenuItem1;
+		private ToolStripSeparator toolStripSeparator2;
+		private ToolStripButton btn_FlashCPU;
+		private ListView listView1;
+		private ContextMenuStrip contextMenuStrip1;
+		private ToolStripMenuItem toolStripMenuItem3;
+		private ToolStripMenuItem infoToolStripMenuItem;
+		private ToolStripMenuItem toolStripMenuItem2;
+		private TabPage tabPage1;
+		private TabPage tabPage2;
+		private ToolStripLabel toolStripLabel1;
+		private ToolStripSeparator toolStripSeparator3;
+		private ComboBox ComPortBox;
+		private Label label2;
+		private ComboBox combo_Speed;
+		private Label label3;
+		private GroupBox groupBox2;
+		private GroupBox groupBox1;
+		private CheckBox cBx_ResetCPU;
+		private RadioButton rBt_WTMode;
+		private RadioButton rBt_firmware;
+		private CheckBox cBx_external;
+		private CheckBox cBx_internal;
+		private GroupBox groupBox3;
+		private TextBox tBx_retry;
+		private Label label4;
+		private RichTextBox richTextBox1;
+		private ToolStripMenuItem toolStripMenuItem4;
+		private PictureBox pictureBox1;
+		private CheckBox cBx_checkFlashProcess;
+		private Label label1;
+		private TextBox tbx_CANID;
+		private ComboBox combo_canSpeed;
+		private Label label5;
+		private TabPage tabPage3;
+		private Button button1;
+		private GroupBox groupBox4;
+		private TextBox tb_iot_ctext;
+		private TextBox tb_iot_cid;
+		private Label label8;
+		private Label label9;
+		private GroupBox groupBox6;
+		private TextBox tb_iot_aretry;
+		private Label label13;
+		private Label label11;
+		private CheckBox cb_IoTLight;
+		private CheckBox cb_GenerateProemion;
+		private ComboBox cmbBox_scpCopyControl;
+		private Label label6;
+		private Label label7;
+		private TextBox tbx_WTProgID;
+		private ComboBox combo_usbCANPort;
+		private Label label10;
+	}
+}
