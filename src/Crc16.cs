@@ -7,6 +7,14 @@ using System.Text;
 
 namespace MelleRen
 {
+    /// <summary>
+    /// Reflected generator polynomials for the table build in Crc16.
+    /// </summary>
+    public enum Crc16Mode : ushort
+    {
+        CcittKermit = 0x8408
+    }
+
     public class Crc16
     {
         static ushort[] table = new ushort[256];

@@ -47,7 +47,7 @@ namespace MelleRen
     /// Second and third bytes of an S3 line that mark a record for external flash. Those records
     /// are skipped unless externalFlash is set.
     /// </summary>
-    private static string[] validExternalPrefix = new string[8]
+    internal static string[] validExternalPrefix = new string[8]
     {
       "01",
       "02",
@@ -527,29 +527,7 @@ namespace MelleRen
       if (downloadMode.validateFlash)
       {
         var num5 = Convert.ToInt32(str3);
-        var num6 = 0;
-        // A CRC-16 Kermit of the file is compared only when the name before '~' contains "-cK".
-        // Otherwise num6 stays 0 and the board must report 0.
-        if (Path.GetFileNameWithoutExtension(File).Split('~')[0].Contains("-cK"))
-        {
-          var crc16 = new Crc16(Crc16Mode.CcittKermit);
-          ulong num7 = 0;
-          ulong num8 = 0;
-          if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "XT1")
-          {
-            num7 = 268433408U;
-            num8 = 4294967295U;
-          }
-
-          if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "RX1")
-          {
-            num7 = 268402688U;
-            num8 = 4294934528U;
-          }
-
-          num6 = crc16.ComputeChecksumFromFile_16Kermit(File, num7, num8);
-        }
-
+        var num6 = ExpectedCheck(File);
         if (num6 != num5)
         {
           _bgW_Flashing.ReportProgress(100,
@@ -562,7 +540,38 @@ namespace MelleRen
       return true;
     }
 
-    private bool FindExactlyThisString(string strToFind, string[] searchHere)
+    /// <summary>
+    /// The check the board must report after the download.
+    /// </summary>
+    internal static int ExpectedCheck(string File)
+    {
+      var num6 = 0;
+      // A CRC-16 Kermit of the file is compared only when the name before '~' contains "-cK".
+      // Otherwise num6 stays 0 and the board must report 0.
+      if (Path.GetFileNameWithoutExtension(File).Split('~')[0].Contains("-cK"))
+      {
+        var crc16 = new Crc16(Crc16Mode.CcittKermit);
+        ulong num7 = 0;
+        ulong num8 = 0;
+        if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "XT1")
+        {
+          num7 = 268433408U;
+          num8 = 4294967295U;
+        }
+
+        if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "RX1")
+        {
+          num7 = 268402688U;
+          num8 = 4294934528U;
+        }
+
+        num6 = crc16.ComputeChecksumFromFile_16Kermit(File, num7, num8);
+      }
+
+      return num6;
+    }
+
+    internal static bool FindExactlyThisString(string strToFind, string[] searchHere)
     {
       foreach (var strB in searchHere)
       {

@@ -8,6 +8,29 @@ using System.Threading;
 namespace MelleRen
 {
     /// <summary>
+    /// Command bytes of the file-system requests. The device answers each with the command plus
+    /// one, so the values lie two apart.
+    /// </summary>
+    public enum Interconnect_Steuerprotokoll_REQUEST_TYPE : byte
+    {
+        ENTER_FS_MODE = 0x10,
+        RELEASE_FS_MODE = 0x12,
+        DELETE_FILE = 0x20,
+        WRITE_FILE_START = 0x30,
+        WRITE_FILE = 0x32,
+        WRITE_FILE_END = 0x34
+    }
+
+    /// <summary>
+    /// Second byte of a frame. Replies carry NONE (0x40), which CheckRcvData expects.
+    /// </summary>
+    public enum Interconnect_Steuerprotokoll_CRC_TYPE : byte
+    {
+        NONE = 0x40,
+        BYTESUM8 = 0x41
+    }
+
+    /// <summary>
     /// Builds one framed request for the controller, sends it over the serial line and checks the
     /// 7-byte reply. Each instance serves a single request; the WRITE_FILE request switches itself
     /// to WRITE_FILE_END partway through.

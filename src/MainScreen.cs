@@ -439,7 +439,7 @@ namespace MelleRen
 			if (listView1.SelectedIndices.Count > 0)
 			{
 				ListViewItem listViewItem = listView1.SelectedItems[0];
-				string text = listViewItem.SubItems[1].Text + "\\" + listViewItem.SubItems[0].Text;
+				string text = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
 				bool flag = true;
 				FileAttributes fileAttributes = (FileAttributes)0;
 				try
@@ -521,7 +521,7 @@ namespace MelleRen
 		private void menuItem1_ClickDelete(object sender, EventArgs e)
 		{
 			ListViewItem listViewItem = listView1.SelectedItems[0];
-			string text = listViewItem.SubItems[1].Text + "\\" + listViewItem.SubItems[0].Text;
+			string text = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
 			try
 			{
 				Properties.Settings.Default.MotFileHistory.Remove(text);

@@ -1,0 +1,21 @@
+#!/bin/sh
+# Builds MelleRen and its stand-ins into out/, installing what is missing first (Debian, as root).
+# "./build.sh test" then runs the tests under Xvfb.
+set -e
+cd "$(dirname "$0")"
+missing=""
+command -v mono >/dev/null || missing="$missing mono-devel"
+command -v xvfb-run >/dev/null || missing="$missing xvfb xauth"
+command -v gcc >/dev/null || missing="$missing gcc"
+if [ -n "$missing" ]; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
+fi
+dotnet build tests/MelleRen.Tests.csproj -c Release
+if [ "$1" = test ]; then
+  runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48"
+  cp "$runner"/* out/
+  export HOME="$(mktemp -d)" MONO_IOMAP=all
+  cd out
+  xvfb-run -a mono xunit.console.exe MelleRen.Tests.dll -noappdomain -parallel none
+fi
