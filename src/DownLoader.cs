@@ -273,7 +273,8 @@ namespace MelleRen
 
       if (downloadFile)
       {
-        if (downloadMode.ResetCPU)
+        // Over CAN the node is reset by WTNetLoader; the serial port is not used there.
+        if (downloadMode.ResetCPU && !ComPort.Contains("WTNetwork"))
         {
           ClosePort();
           _bgW_Flashing.ReportProgress(0, strings.RESET_CPU);
@@ -317,6 +318,7 @@ namespace MelleRen
           {
             wtNetLoader.DownloadFile_viaCAN(ref _bgW_Flashing, File, num1, canID, wtProgID, downloadMode);
             wtNetLoader = null;
+            downloadFile = false;
           }
           else
           {

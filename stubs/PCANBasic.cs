@@ -68,11 +68,13 @@ namespace Peak.Can.Basic
 
     public static class PCANBasic
     {
-        static readonly bool adapter = Environment.GetEnvironmentVariable("MELLEREN_PCAN") == "on";
-        static readonly HashSet<ushort> initialized = new HashSet<ushort>();
+        static bool adapter { get { return Environment.GetEnvironmentVariable("MELLEREN_PCAN") == "on"; } }
+        // Each Initialize needs its own Uninitialize, so the finalizer of an old CAN object does not
+        // close the channel a newer one uses.
+        static readonly Dictionary<ushort, int> initialized = new Dictionary<ushort, int>();
         static readonly Queue<TPCANMsg> received = new Queue<TPCANMsg>();
         static DateTime lastHeartbeat = DateTime.MinValue;
-        static readonly uint node = Convert.ToUInt32(Environment.GetEnvironmentVariable("MELLEREN_PCAN_NODE") ?? "0x20", 16);
+        static uint node { get { return Convert.ToUInt32(Environment.GetEnvironmentVariable("MELLEREN_PCAN_NODE") ?? "0x20", 16); } }
         static List<string> lines = new List<string>();
         static StringBuilder line = new StringBuilder();
 
@@ -81,26 +83,37 @@ namespace Peak.Can.Basic
             return adapter && handle >= 0x51 && handle <= 0x58;
         }
 
+        static int Users(ushort handle)
+        {
+            int users;
+            return initialized.TryGetValue(handle, out users) ? users : 0;
+        }
+
         public static TPCANStatus Initialize(ushort handle, TPCANBaudrate baudrate)
         {
             if (!Present(handle))
                 return TPCANStatus.PCAN_ERROR_ILLHW;
             lock (received)
-                initialized.Add(handle);
+                initialized[handle] = Users(handle) + 1;
             return TPCANStatus.PCAN_ERROR_OK;
         }
 
         public static TPCANStatus Uninitialize(ushort handle)
         {
             lock (received)
-                return initialized.Remove(handle) ? TPCANStatus.PCAN_ERROR_OK : TPCANStatus.PCAN_ERROR_INITIALIZE;
+            {
+                if (Users(handle) == 0)
+                    return TPCANStatus.PCAN_ERROR_INITIALIZE;
+                initialized[handle] = Users(handle) - 1;
+                return TPCANStatus.PCAN_ERROR_OK;
+            }
         }
 
         public static TPCANStatus Reset(ushort handle)
         {
             lock (received)
             {
-                if (!initialized.Contains(handle))
+                if (Users(handle) == 0)
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 received.Clear();
             }
@@ -127,7 +140,7 @@ namespace Peak.Can.Basic
             msg = new TPCANMsg { DATA = new byte[8] };
             lock (received)
             {
-                if (!initialized.Contains(handle))
+                if (Users(handle) == 0)
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 if (received.Count > 0)
                 {
@@ -146,7 +159,7 @@ namespace Peak.Can.Basic
         {
             lock (received)
             {
-                if (!initialized.Contains(handle))
+                if (Users(handle) == 0)
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 if (msg.ID == (WTNetLoader.RequestId | (node << 8)))
                     NodeTakes(msg);

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using static MelleRen.Tests.TestUi;
+
+namespace MelleRen.Tests
+{
+    /// <summary>
+    /// Jobs 4 and 7 through the PCAN stand-in adapter: the node IDs on the bus and programming
+    /// over "CAN WTNetwork".
+    /// </summary>
+    public class CanJobTests : IDisposable
+    {
+        readonly string nodeDir = TempDir("node");
+
+        public CanJobTests()
+        {
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN", "on");
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN_NODE", "0x2A");
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN_DIR", nodeDir);
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN_CRC", null);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN", null);
+        }
+
+        /// <summary>
+        /// Runs DownLoader.FlashFile as MainScreen.ProgFile does with "CAN WTNetwork" chosen and
+        /// returns the status texts; the worker must end without an error.
+        /// </summary>
+        static List<string> Program(string file, string canId, DownloadFileInfoClass mode)
+        {
+            var texts = new List<string>();
+            var loader = new DownLoader();
+            loader.SetComPort("CAN WTNetwork".Substring(3));
+            Assert.True(loader.CheckFile(file));
+            loader.canSpeed = "250K";
+            var done = new ManualResetEvent(false);
+            Exception error = null;
+            var worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+            loader.SetBackgroundWorker(worker, mode, canId, "");
+            worker.DoWork += loader.FlashFile;
+            worker.ProgressChanged += (s, e) =>
+            {
+                lock (texts)
+                    texts.Add(e.UserState as string);
+                if (e.ProgressPercentage >= 100)
+                    worker.CancelAsync();
+            };
+            worker.RunWorkerCompleted += (s, e) => { error = e.Error; done.Set(); };
+            worker.RunWorkerAsync();
+            Assert.True(done.WaitOne(60000));
+            Assert.Null(error);
+            Assert.False(Get<bool>(loader, "FlashingNow"));
+            return texts;
+        }
+
+        static DownloadFileInfoClass Mode(bool check = false)
+        {
+            var mode = new DownloadFileInfoClass();
+            mode.SetFlashToStore(true, true);
+            mode.ValidateFlashing(check);
+            mode.SetCOMRetry(0);
+            return mode;
+        }
+
+        [Fact]
+        public void ProgramsTheFileIntoTheNode()
+        {
+            var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1-r~app.mot"), 0x2A, 20, 0xFFFC0000);
+            var mode = Mode();
+            mode.SetCPUReset(true);
+            var texts = Program(file, "0x2A", mode);
+            Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
+            Assert.Contains(strings.MEMORY_PROGRAMMING, texts);
+            Assert.Contains(strings.RESET_CPU, texts);
+            Assert.Equal(File.ReadAllLines(file), File.ReadAllLines(Path.Combine(nodeDir, "node2A.mot")));
+        }
+
+        [Fact]
+        public void CheckOfNamesWithCKComparesTheNodesCrc()
+        {
+            var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1-cK~app.mot"), 0x2A, 4, 0xFFFC0000);
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN_CRC", "0FFFF800-FFFFFFFF");
+            Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Program(file, "0x2A", Mode(true)).Last());
+
+            // A node that checks another window answers another CRC.
+            Environment.SetEnvironmentVariable("MELLEREN_PCAN_CRC", "FFFC0010-FFFFFFFF");
+            var expected = new Crc16(Crc16Mode.CcittKermit).ComputeChecksumFromFile_16Kermit(file, 0x0FFFF800, 0xFFFFFFFF);
+            var result = Program(file, "0x2A", Mode(true)).Last();
+            Assert.StartsWith(strings.APPLICATION_FLASH_ERROR1, result);
+            Assert.EndsWith(" - " + expected, result);
+        }
+
+        [Fact]
+        public void NoNodeOrNoCanIdEndsInTheErrorText()
+        {
+            var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1app.mot"), 0x2A, 3, 0xFFFC0000);
+            Assert.Equal(strings.NO_CPU_IN_APPLICATION_MODE_FOUND, Program(file, "0x33", Mode()).Last());
+            Assert.Equal(strings.SELECTION_MISSING + ": CAN ID", Program(file, "", Mode()).Last());
+            Assert.False(File.Exists(Path.Combine(nodeDir, "node2A.mot")));
+        }
+
+        [Fact]
+        public void StatusLineListsTheNodeIdsOnTheBus()
+        {
+            Run(screen =>
+            {
+                var ports = Get<ComboBox>(screen, "ComPortBox");
+                Assert.Contains("CAN WTNetwork", ports.Items.Cast<string>());
+                ports.SelectedItem = "CAN WTNetwork";
+                var status = Get<ToolStripStatusLabel>(screen, "StatusText");
+                Assert.StartsWith("PCAN-USB stand-in- Port", status.Text);
+                Assert.True(WaitFor(() => status.Text == "CAN ID(s) am Bus: 0x2A", 6000), status.Text);
+
+                // Without an adapter the port list names the driver's answer.
+                Environment.SetEnvironmentVariable("MELLEREN_PCAN", null);
+                Call(screen, "updateComPorts");
+                Assert.Contains("CAN WTNetwork PCAN_ERROR_ILLHW", ports.Items.Cast<string>());
+            });
+        }
+    }
+}
