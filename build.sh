@@ -7,11 +7,13 @@ missing=""
 command -v mono >/dev/null || missing="$missing mono-devel"
 command -v xvfb-run >/dev/null || missing="$missing xvfb xauth"
 command -v gcc >/dev/null || missing="$missing gcc"
+ldconfig -p | grep -q liblzo2.so.2 || missing="$missing liblzo2-2"
 if [ -n "$missing" ]; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 dotnet build tests/MelleRen.Tests.csproj -c Release
+dotnet build stubs/LZO_MotPacker/LZO_MotPacker.csproj -c Release
 if [ "$1" = test ]; then
   runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48"
   cp "$runner"/* out/

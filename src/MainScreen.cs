@@ -1209,7 +1209,7 @@ namespace MelleRen
 								{
 									if (key2.Contains(val.Files[i].FileName.Value))
 									{
-										text6 += string.Format(" {0}", key2.Replace(' ', '|'));
+										text6 += string.Format(" {0}", key2.Replace('\\', Path.DirectorySeparatorChar).Replace(' ', '|'));
 										num2++;
 										text5 += string.Format("File {0}: {1}\n", i, Path.GetFileName(key2));
 									}

@@ -180,10 +180,23 @@ namespace MelleRen
       var infos = new List<FlashInfo>();
       for (var i = 0; i < window.Length; i += 2)
       {
+        // Only the span the region's records cover is read, not the whole window (up to 128 MB),
+        // so the region's data and its header start at memory[0].
+        ulong low = ulong.MaxValue, end = 0;
+        foreach (var line in File.ReadLines(file))
+        {
+          var size = line.Length > 3 && line[0] == 'S' && line[1] > '0' && line[1] < '4' ? line[1] - '0' + 1 : 0;
+          var address = size > 0 ? Convert.ToUInt64(line.Substring(4, 2 * size), 16) : 0;
+          if (size == 0 || address < window[i] || address - window[i] >= window[i + 1])
+            continue;
+          low = Math.Min(low, address);
+          end = Math.Max(end, address + Convert.ToUInt64(line.Substring(2, 2), 16) - (ulong)size - 1);
+        }
+
         var reader = new readSRecFile(file);
-        reader.readfile(window[i], window[i + 1]);
-        infos.Add(new FlashInfo(FlashInfoType.MOT, reader, reader.dataFound ? reader.lowest_address - window[i] : 0,
-          i == 0 ? mode.internalFlash : mode.externalFlash));
+        if (low < end)
+          reader.readfile(low, end - low);
+        infos.Add(new FlashInfo(FlashInfoType.MOT, reader, 0, i == 0 ? mode.internalFlash : mode.externalFlash));
         if (reader.dataFound)
           srec = reader;
       }
