@@ -69,9 +69,7 @@ namespace Peak.Can.Basic
     public static class PCANBasic
     {
         static bool adapter { get { return Environment.GetEnvironmentVariable("MELLEREN_PCAN") == "on"; } }
-        // Each Initialize needs its own Uninitialize, so the finalizer of an old CAN object does not
-        // close the channel a newer one uses.
-        static readonly Dictionary<ushort, int> initialized = new Dictionary<ushort, int>();
+        static readonly HashSet<ushort> initialized = new HashSet<ushort>();
         static readonly Queue<TPCANMsg> received = new Queue<TPCANMsg>();
         static DateTime lastHeartbeat = DateTime.MinValue;
         static uint node { get { return Convert.ToUInt32(Environment.GetEnvironmentVariable("MELLEREN_PCAN_NODE") ?? "0x20", 16); } }
@@ -83,37 +81,26 @@ namespace Peak.Can.Basic
             return adapter && handle >= 0x51 && handle <= 0x58;
         }
 
-        static int Users(ushort handle)
-        {
-            int users;
-            return initialized.TryGetValue(handle, out users) ? users : 0;
-        }
-
         public static TPCANStatus Initialize(ushort handle, TPCANBaudrate baudrate)
         {
             if (!Present(handle))
                 return TPCANStatus.PCAN_ERROR_ILLHW;
             lock (received)
-                initialized[handle] = Users(handle) + 1;
+                initialized.Add(handle);
             return TPCANStatus.PCAN_ERROR_OK;
         }
 
         public static TPCANStatus Uninitialize(ushort handle)
         {
             lock (received)
-            {
-                if (Users(handle) == 0)
-                    return TPCANStatus.PCAN_ERROR_INITIALIZE;
-                initialized[handle] = Users(handle) - 1;
-                return TPCANStatus.PCAN_ERROR_OK;
-            }
+                return initialized.Remove(handle) ? TPCANStatus.PCAN_ERROR_OK : TPCANStatus.PCAN_ERROR_INITIALIZE;
         }
 
         public static TPCANStatus Reset(ushort handle)
         {
             lock (received)
             {
-                if (Users(handle) == 0)
+                if (!initialized.Contains(handle))
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 received.Clear();
             }
@@ -140,7 +127,7 @@ namespace Peak.Can.Basic
             msg = new TPCANMsg { DATA = new byte[8] };
             lock (received)
             {
-                if (Users(handle) == 0)
+                if (!initialized.Contains(handle))
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 if (received.Count > 0)
                 {
@@ -159,7 +146,7 @@ namespace Peak.Can.Basic
         {
             lock (received)
             {
-                if (Users(handle) == 0)
+                if (!initialized.Contains(handle))
                     return TPCANStatus.PCAN_ERROR_INITIALIZE;
                 if (msg.ID == (WTNetLoader.RequestId | (node << 8)))
                     NodeTakes(msg);
