@@ -20,6 +20,10 @@ namespace MelleRen.Tests
 
         public CanJobTests()
         {
+            // CAN objects of earlier tests close the channel when they are finalized (as with the
+            // real driver); let that happen now rather than in the middle of a download.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Environment.SetEnvironmentVariable("MELLEREN_PCAN", "on");
             Environment.SetEnvironmentVariable("MELLEREN_PCAN_NODE", "0x2A");
             Environment.SetEnvironmentVariable("MELLEREN_PCAN_DIR", nodeDir);
