@@ -742,7 +742,8 @@ namespace MelleRen
                                 _bgW_Flashing.ReportProgress(0, retString);
                                 break;
                             }
-                            ulCurStart = ulCurStart + (UInt64)23110400;
+                            // The code flash (0xFFE00000) starts 23110400 (0x160A300) bytes after the window.
+                            ulCurStart = (UInt64)23110400;
                         }
                         else
                         {
@@ -769,7 +770,7 @@ namespace MelleRen
                         Thread.Sleep(1);
                         if (ulCurStart == 0x400)
                         {
-                            ulCurStart = ulCurStart + (UInt64)23110400;
+                            ulCurStart = (UInt64)23110400;
                         }
                     }
 

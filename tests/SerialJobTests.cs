@@ -203,7 +203,7 @@ namespace MelleRen.Tests
         [Fact]
         public void BootloaderProtocol2WritesOptionMemoryAndCodeFlash()
         {
-            var file = TestFiles.Mot(Path.Combine(TestUi.TempDir("boot2"), "X65-b~boot.mot"), 0x23, 3, 0xFE7F5D00, 0xFFF00000, 0xFFFFFF80);
+            var file = TestFiles.Mot(Path.Combine(TestUi.TempDir("boot2"), "X65-b~boot.mot"), 0x23, 3, 0xFE7F5D00, 0xFFE00000, 0xFFF00000, 0xFFFFFF80);
             using (var board = new Board("boot2"))
             {
                 Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Download(board, file, Mode(true, false)));
