@@ -949,6 +949,9 @@ namespace MelleRen
 					_timer100m.Stop();
 					FunctionDuringProgramming(state: false);
 					_DownLoader.canSpeed = combo_canSpeed.Text;
+					// The port from the settings, as Interconnect takes it: the command line sets it there
+					// even when the port list does not hold it.
+					_DownLoader.SetComPort(Properties.Settings.Default.ComPort);
 					using (bgW_Flashing = new BackgroundWorker())
 					{
 						_DownLoader.SetBackgroundWorker(bgW_Flashing, _DownLoadMode, tbx_CANID.Text, tbx_WTProgID.Text);

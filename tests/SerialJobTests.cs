@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using MelleRen.Properties;
 using Xunit;
 
@@ -245,6 +246,26 @@ namespace MelleRen.Tests
             var file = TestFiles.Mot(Path.Combine(TestUi.TempDir("boot1"), "XT1-b-c~boot.mot"), 0x22, 20, 0xFFFC0000);
             using (var board = new Board("boot1", "--bad FFFC0105"))
                 Assert.Equal(strings.VERIFY_MEMORY, Download(board, file, Mode(true, true)));
+        }
+
+        [Fact]
+        public void CommandLineProgramsTheFileAndCloses()
+        {
+            var file = AppFile("XT1~app.mot");
+            using (var board = new Board("app"))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                TestUi.Run(screen =>
+                {
+                    TestUi.Answer(TestUi.Press("OK"));
+                    Assert.True(TestUi.WaitFor(() => screen.IsDisposed || TestUi.Dialogs.Count > 0, 30000), TestUi.Get<ToolStripStatusLabel>(screen, "StatusText").Text);
+                    Assert.True(TestUi.Dialogs.Count == 0, string.Join("; ", TestUi.Dialogs));
+                }, new[] { "MelleRen.exe", file, "COM" + board.Port.Substring(8) });
+                board.Dispose();
+                Assert.Equal(File.ReadAllLines(file).Where(l => !l.StartsWith("S31501")),
+                    File.ReadAllLines(Path.Combine(board.Dir, "download.mot")));
+            }
         }
 
         /// <summary>A board that is not in the mode a job needs does not answer it.</summary>

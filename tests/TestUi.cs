@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -58,13 +59,33 @@ namespace MelleRen.Tests
         }
 
         /// <summary>
+        /// The one UI thread of all tests: Mono's WinForms delivers a BackgroundWorker's reports
+        /// to the first thread that used WinForms, so every MainScreen lives on that thread.
+        /// </summary>
+        static readonly BlockingCollection<Action> uiWork = StartUiThread();
+
+        static BlockingCollection<Action> StartUiThread()
+        {
+            var work = new BlockingCollection<Action>();
+            var thread = new Thread(() =>
+            {
+                foreach (var action in work.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return work;
+        }
+
+        /// <summary>
         /// Starts with fresh settings, builds the MainScreen as Program.Main does (with args when
-        /// given), shows it and runs body on the same thread.
+        /// given), shows it and runs body on the UI thread.
         /// </summary>
         public static void Run(Action<MainScreen> body, string[] args = null)
         {
             Exception failure = null;
-            var thread = new Thread(() =>
+            var done = new ManualResetEvent(false);
+            uiWork.Add(() =>
             {
                 MainScreen screen = null;
                 try
@@ -91,11 +112,10 @@ namespace MelleRen.Tests
                         Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Stop();
                         screen.Dispose();
                     }
+                    done.Set();
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            done.WaitOne();
             if (failure != null)
                 throw new Exception(failure.Message, failure);
         }
