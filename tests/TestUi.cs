@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -90,7 +91,13 @@ namespace MelleRen.Tests
                 MainScreen screen = null;
                 try
                 {
-                    Settings.Default.Reset();
+                    // Settings.Reset does not reset them under Mono.
+                    var load = Settings.Default.Retry;
+                    foreach (SettingsPropertyValue value in Settings.Default.PropertyValues)
+                    {
+                        value.SerializedValue = value.Property.DefaultValue;
+                        value.Deserialized = false;
+                    }
                     Set(typeof(MainScreen), "frmChildFormStart", new frmInfoscreen());
                     foreach (var flag in new[] { "autoProgram", "autoClose", "autoProgramDelete" })
                         Set(typeof(MainScreen), flag, false);
