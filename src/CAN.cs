@@ -42,9 +42,9 @@ namespace MelleRen
         {
 
             // The channel handle comes from the last character of the CANPort setting: a digit d
-            // gives handle d + 81, so "PCAN_USB1" maps to 82. A non-digit last character gives a
-            // handle outside that range.
-            return (TPCANHandle)(((int)(Properties.Settings.Default.CANPort[Properties.Settings.Default.CANPort.Length - 1])) - '0' + 81);
+            // gives handle d + 80, so "PCAN_USB1" maps to PCAN_USBBUS1 (0x51). A non-digit last
+            // character gives a handle outside that range.
+            return (TPCANHandle)(((int)(Properties.Settings.Default.CANPort[Properties.Settings.Default.CANPort.Length - 1])) - '0' + 80);
 
 
         }

@@ -859,6 +859,7 @@ namespace MelleRen
 				retry = 0;
 			}
 			tBx_retry.Text = Convert.ToString(retry);
+			_DownLoadMode.SetCOMRetry(retry);
 			Properties.Settings.Default.Retry = retry;
 			Properties.Settings.Default.Save();
 		}
@@ -1446,7 +1447,7 @@ namespace MelleRen
 						catch
 						{
 						}
-						if (text2 == "QUALAREL")
+						if (text2 == "WTW")
 						{
 							text = flashInfo2.srec.memory[5].ToString();
 							break;
@@ -2102,6 +2103,7 @@ namespace MelleRen
 			// toolStripMenuItem1
 			toolStripMenuItem1.Name = "toolStripMenuItem1";
 			resources.ApplyResources(toolStripMenuItem1, "toolStripMenuItem1");
+			toolStripMenuItem1.Click += new EventHandler(löschenAmGerätToolStripMenuItem_Click);
 			// toolStripMenuItem3
 			toolStripMenuItem3.DropDownItems.AddRange(new ToolStripItem[] { infoToolStripMenuItem });
 			toolStripMenuItem3.Name = "toolStripMenuItem3";

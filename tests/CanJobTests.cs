@@ -121,7 +121,9 @@ namespace MelleRen.Tests
                 Assert.Contains("CAN WTNetwork", ports.Items.Cast<string>());
                 ports.SelectedItem = "CAN WTNetwork";
                 var status = Get<ToolStripStatusLabel>(screen, "StatusText");
-                Assert.StartsWith("PCAN-USB stand-in- Port", status.Text);
+                Assert.Equal("PCAN-USB stand-in- Port1", status.Text);
+                Get<ComboBox>(screen, "combo_usbCANPort").SelectedItem = "PCAN_USB2";
+                Assert.Equal("PCAN-USB stand-in- Port2", status.Text);
                 Assert.True(WaitFor(() => status.Text == "CAN ID(s) am Bus: 0x2A", 6000), status.Text);
 
                 // Without an adapter the port list names the driver's answer.

@@ -86,7 +86,7 @@ namespace MelleRen.Tests
                 Reply(3, "CanID", "CAN0:33", "esp.bin", "0", "RX1app.mot", "1");
                 Click(screen, "2", "Update now", "77", mot, bin);
                 Assert.Contains(Dialogs, d => d.Contains("_IoT_FirmwareUpdate_multipleFiles"));
-                Assert.Contains(Dialogs, d => d.Contains("Verify CanID RX1app.mot") && d.Contains("| CAN0:"));
+                Assert.Contains(Dialogs, d => d.Contains("Verify CanID RX1app.mot") && d.Contains("| CAN0:51"));
             });
             var json = Json(zip, "FlashFile.json", "RX1app.mot", "esp.bin");
             Assert.Equal("ConfirmDevice ConfirmText_64byte Files RetryOnError", Names(json));

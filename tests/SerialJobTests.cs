@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -265,6 +266,62 @@ namespace MelleRen.Tests
                 board.Dispose();
                 Assert.Equal(File.ReadAllLines(file).Where(l => !l.StartsWith("S31501")),
                     File.ReadAllLines(Path.Combine(board.Dir, "download.mot")));
+            }
+        }
+
+        /// <summary>
+        /// Picks the board's port and the file in a MainScreen, starts the job with start and
+        /// returns the status texts until the job ended.
+        /// </summary>
+        static List<string> OnScreen(Board board, string file, Action<MainScreen> start)
+        {
+            var texts = new List<string>();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            TestUi.Run(screen =>
+            {
+                var status = TestUi.Get<ToolStripStatusLabel>(screen, "StatusText");
+                TestUi.Call(screen, "AddFile", file);
+                TestUi.Call(screen, "showFile", file, true);
+                TestUi.Get<ComboBox>(screen, "ComPortBox").SelectedItem = "/de" + board.Port;
+                status.TextChanged += (s, e) => texts.Add(status.Text);
+                start(screen);
+                TestUi.Answer(TestUi.Press("OK"));
+                Assert.True(TestUi.WaitFor(() => TestUi.Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
+                    TestUi.Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 30000));
+            });
+            return texts;
+        }
+
+        [Fact]
+        public void RetryFieldLetsTheDownloadGoOnAfterAMissingAcknowledgement()
+        {
+            var file = AppFile("XT1~app.mot");
+            using (var board = new Board("app", "--skip-ack 3"))
+            {
+                var texts = OnScreen(board, file, screen =>
+                {
+                    TestUi.Get<TextBox>(screen, "tBx_retry").Text = "2";
+                    TestUi.Answer(TestUi.Press("Yes"));
+                    TestUi.Call(screen, "ProgFile", false);
+                });
+                Assert.Contains(strings.MEMORY_PROGRAMMING + " - R1", texts);
+                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
+            }
+        }
+
+        [Fact]
+        public void FileMenuDeletesTheInterconnectFileOnTheBoard()
+        {
+            var file = Path.Combine(TestUi.TempDir("ic"), "old.id");
+            File.WriteAllText(file, "x");
+            using (var board = new Board("app"))
+            {
+                File.WriteAllText(Path.Combine(board.Dir, "old.id"), "kept on the board");
+                var texts = OnScreen(board, file,
+                    screen => TestUi.Get<ToolStripMenuItem>(screen, "toolStripMenuItem1").PerformClick());
+                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
+                Assert.False(File.Exists(Path.Combine(board.Dir, "old.id")));
             }
         }
 
