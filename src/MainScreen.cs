@@ -570,9 +570,10 @@ namespace MelleRen
 						contextMenu.MenuItems.Add(menuItem);
 						menuItem.Enabled = (btn_FlashCPU.Enabled & btn_FlashCPU.Visible);
 						contextMenu.MenuItems.Add(menuItem2);
-						contextMenu.Show(listView1, new Point(e.X, e.Y));
+						// Handlers first: under Mono, Show returns only after the chosen item's click.
 						menuItem.Click += new EventHandler(menuItem1_ClickDownload);
 						menuItem2.Click += new EventHandler(menuItem1_ClickDelete);
+						contextMenu.Show(listView1, new Point(e.X, e.Y));
 					}
 					else
 					{
@@ -582,9 +583,9 @@ namespace MelleRen
 						contextMenu2.MenuItems.Clear();
 						contextMenu2.MenuItems.Add(menuItem3);
 						contextMenu2.MenuItems.Add(menuItem4);
-						contextMenu2.Show(listView1, new Point(e.X, e.Y));
 						menuItem3.Click += new EventHandler(menuItem1_AddFile);
 						menuItem4.Click += new EventHandler(menuItem2_AddFolder);
+						contextMenu2.Show(listView1, new Point(e.X, e.Y));
 					}
 				}
 			}
