@@ -13,9 +13,9 @@ namespace MelleRen
   }
 
   /// <summary>
-  /// One entry of an IoT update: a memory region of a .mot (srec holds the image, offset is where
-  /// the region's data starts in it), an ESP32 .bin, a zip for the Proemion packer, or a file to
-  /// copy by SCP.
+  /// One entry of an IoT update: a memory region of a .mot (srec holds the image; WTNetLoader reads
+  /// only the region's data, so offset, where it starts in the image, is 0), an ESP32 .bin, a zip
+  /// for the Proemion packer, or a file to copy by SCP.
   /// </summary>
   public class FlashInfo
   {
@@ -26,11 +26,10 @@ namespace MelleRen
     public JSON_SCPUpdateInfo scpFile;
     public JSON_ZipProemion zipFile;
 
-    public FlashInfo(FlashInfoType t, readSRecFile reader, ulong dataOffset, bool flash)
+    public FlashInfo(FlashInfoType t, readSRecFile reader, bool flash)
     {
       type = t;
       srec = reader;
-      offset = dataOffset;
       doFlash = flash;
     }
 

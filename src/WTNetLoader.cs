@@ -170,7 +170,7 @@ namespace MelleRen
       if (Path.GetExtension(file) == ".bin")
       {
         srec.dataFound = new FileInfo(file).Length > 0;
-        return new[] { new FlashInfo(FlashInfoType.ESP32, srec, 0, true) };
+        return new[] { new FlashInfo(FlashInfoType.ESP32, srec, true) };
       }
 
       var name = Path.GetFileNameWithoutExtension(file);
@@ -196,7 +196,7 @@ namespace MelleRen
         var reader = new readSRecFile(file);
         if (low < end)
           reader.readfile(low, end - low);
-        infos.Add(new FlashInfo(FlashInfoType.MOT, reader, 0, i == 0 ? mode.internalFlash : mode.externalFlash));
+        infos.Add(new FlashInfo(FlashInfoType.MOT, reader, i == 0 ? mode.internalFlash : mode.externalFlash));
         if (reader.dataFound)
           srec = reader;
       }
