@@ -140,8 +140,9 @@ namespace MelleRen
 
       if (count != Convert.ToString(lines))
         return strings.ONLY + " " + count + strings.LINES_OF + Convert.ToString(lines) + " " + strings.PROGRAMMED;
-      if (downloadMode.validateFlash && Convert.ToInt32(check) != DownLoader.ExpectedCheck(file))
-        return strings.APPLICATION_FLASH_ERROR1 + check + " - " + Convert.ToString(DownLoader.ExpectedCheck(file));
+      var expected = downloadMode.validateFlash ? DownLoader.ExpectedCheck(file) : 0;
+      if (downloadMode.validateFlash && Convert.ToInt32(check) != expected)
+        return strings.APPLICATION_FLASH_ERROR1 + check + " - " + Convert.ToString(expected);
       return strings.FILE_SUCCESSFULLY_PROGRAMMED;
     }
 
