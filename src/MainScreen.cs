@@ -700,9 +700,11 @@ namespace MelleRen
 					}
 				}
 			}
-			if (lastFile.Contains('~'))
+			// The options stand in the file name only, as DownLoader reads them; not in the folders.
+			string fileName = Path.GetFileNameWithoutExtension(lastFile);
+			if (fileName.Contains('~'))
 			{
-				if (lastFile.Split('~')[0].Contains("XT1") || lastFile.Split('~')[0].Contains("X6"))
+				if (fileName.Split('~')[0].Contains("XT1") || fileName.Split('~')[0].Contains("X6"))
 				{
 					cBx_external.Checked = false;
 					cBx_internal.Checked = true;
@@ -710,12 +712,12 @@ namespace MelleRen
 					Properties.Settings.Default.Save();
 					combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
 				}
-				else if (lastFile.Split('~')[0].Contains("RX1"))
+				else if (fileName.Split('~')[0].Contains("RX1"))
 				{
 					cBx_external.Checked = true;
 					cBx_internal.Checked = true;
 				}
-				else if (lastFile.Split('~')[0].Contains("R65"))
+				else if (fileName.Split('~')[0].Contains("R65"))
 				{
 					cBx_external.Checked = false;
 					cBx_internal.Checked = true;
@@ -725,7 +727,7 @@ namespace MelleRen
 					cBx_external.Checked = false;
 					cBx_internal.Checked = false;
 				}
-				if (lastFile.Split('~')[0].Contains("-r"))
+				if (fileName.Split('~')[0].Contains("-r"))
 				{
 					cBx_ResetCPU.Checked = true;
 				}
@@ -733,7 +735,7 @@ namespace MelleRen
 				{
 					cBx_ResetCPU.Checked = false;
 				}
-				if (lastFile.Split('~')[0].Contains("-b"))
+				if (fileName.Split('~')[0].Contains("-b"))
 				{
 					rBt_firmware.Checked = true;
 				}
@@ -741,7 +743,7 @@ namespace MelleRen
 				{
 					rBt_WTMode.Checked = true;
 				}
-				if (lastFile.Split('~')[0].Contains("-c"))
+				if (fileName.Split('~')[0].Contains("-c"))
 				{
 					cBx_checkFlashProcess.Checked = true;
 				}
@@ -954,6 +956,8 @@ namespace MelleRen
 					// The port from the settings, as Interconnect takes it: the command line sets it there
 					// even when the port list does not hold it.
 					_DownLoader.SetComPort(Properties.Settings.Default.ComPort);
+					// The retries are shared across one file: each download starts with the field's count.
+					_DownLoadMode.SetCOMRetry(Properties.Settings.Default.Retry);
 					using (bgW_Flashing = new BackgroundWorker())
 					{
 						_DownLoader.SetBackgroundWorker(bgW_Flashing, _DownLoadMode, tbx_CANID.Text, tbx_WTProgID.Text);
@@ -1654,6 +1658,12 @@ namespace MelleRen
 
 		private void cmbBox_scpCopyControl_EnabledChanged(object sender, EventArgs e)
 		{
+			// Under Mono a modal dialog switches the whole window off and on, which raises this too;
+			// label6 then follows the box, while it still holds the old state when showFile switches the box.
+			if (cmbBox_scpCopyControl.Enabled == label6.Enabled)
+			{
+				return;
+			}
 			cmbBox_scpCopyControl.Text = "WTNet control";
 		}
 

@@ -18,7 +18,7 @@ namespace MelleRen.Tests
         /// Adds the files and selects them one after the other (the first is shown, so a .mot sets
         /// the memory options), fills tab 3 and clicks "Create IoT update".
         /// </summary>
-        static void Click(MainScreen screen, string retry, string text, string id, params string[] files)
+        static void Click(MainScreen screen, string retry, string text, string id, string[] files, string scpCopyControl = null)
         {
             var list = Get<ListView>(screen, "listView1");
             foreach (var file in files)
@@ -30,6 +30,8 @@ namespace MelleRen.Tests
             Get<TextBox>(screen, "tb_iot_aretry").Text = retry;
             Get<TextBox>(screen, "tb_iot_ctext").Text = text;
             Get<TextBox>(screen, "tb_iot_cid").Text = id;
+            if (scpCopyControl != null)
+                Get<ComboBox>(screen, "cmbBox_scpCopyControl").Text = scpCopyControl;
             Pump(50);
             Get<Button>(screen, "button1").PerformClick();
         }
@@ -84,28 +86,28 @@ namespace MelleRen.Tests
             {
                 Answer(SaveAs(zip));
                 Reply(3, "CanID", "CAN0:33", "esp.bin", "0", "RX1app.mot", "1");
-                Click(screen, "2", "Update now", "77", mot, bin);
+                Click(screen, "2", "Update now", "77", new[] { mot, bin });
                 Assert.Contains(Dialogs, d => d.Contains("_IoT_FirmwareUpdate_multipleFiles"));
                 Assert.Contains(Dialogs, d => d.Contains("Verify CanID RX1app.mot") && d.Contains("| CAN0:51"));
             });
             var json = Json(zip, "FlashFile.json", "RX1app.mot", "esp.bin");
             Assert.Equal("ConfirmDevice ConfirmText_64byte Files RetryOnError", Names(json));
-            Assert.Equal("WTHING@77", json["ConfirmDevice"]);
-            Assert.Equal("Update now", json["ConfirmText_64byte"]);
-            Assert.Equal(2, json["RetryOnError"]);
+            Assert.Equal("WTHING@77", (string)json["ConfirmDevice"]);
+            Assert.Equal("Update now", (string)json["ConfirmText_64byte"]);
+            Assert.Equal(2, (int)json["RetryOnError"]);
             var rx = json["Files"].Single(f => (string)f["FileName"] == "RX1app.mot");
             Assert.Equal("Address Blocks BootloaderStartTimeOut FSize FileName FileNumber4Order LinkLight type", Names(rx));
-            Assert.Equal("MOT", rx["type"]);
-            Assert.Equal("WTHING@CAN0:33", rx["Address"]);
-            Assert.Equal(1, rx["FileNumber4Order"]);
+            Assert.Equal("MOT", (string)rx["type"]);
+            Assert.Equal("WTHING@CAN0:33", (string)rx["Address"]);
+            Assert.Equal(1, (int)rx["FileNumber4Order"]);
             // Internal (FF......) and external (01......) flash, each 48 bytes; the end is the last address + 257.
             Assert.Equal(new ulong[] { 0xFFF00000, 0xFFF0002F + 257, 0x01000000, 0x0100002F + 257 },
                 rx["Blocks"].SelectMany(b => new[] { (ulong)b["FlashStart"], (ulong)b["FlashEnd"] }));
             Assert.Equal(new[] { 0, 1 }, rx["Blocks"].Select(b => (int)b["Block"]));
             Assert.Equal(2 * (0x2FUL + 257), (ulong)rx["FSize"]);
             var esp = json["Files"].Single(f => (string)f["FileName"] == "esp.bin");
-            Assert.Equal("ESP32", esp["Address"]);
-            Assert.Equal(0, esp["FileNumber4Order"]);
+            Assert.Equal("ESP32", (string)esp["Address"]);
+            Assert.Equal(0, (int)esp["FileNumber4Order"]);
         }
 
         [Fact]
@@ -127,7 +129,7 @@ namespace MelleRen.Tests
                 Reply(8, "SCP user?", "admin", "password?", "secret pw", "IP address?", "192.0.2.10", "Path to copy", "/opt/up");
                 Answer(SaveAs(zip));
                 Reply(2, "pkg.zip", "0", "web.zip", "1");
-                Click(screen, "3", "Copy", "", web, pkg);
+                Click(screen, "3", "Copy", "", new[] { web, pkg }, "Copy only");
                 Assert.Equal("admin", Settings.Default.SCPUpdateUser);
             });
             var json = Json(zip, "FlashFile.json", "pkg.zip", "web.zip");
@@ -136,10 +138,10 @@ namespace MelleRen.Tests
             foreach (var file in json["Files"])
             {
                 Assert.Equal("Address FileName FileNumber4Order PWD Path SCPEndControl Salt User type", Names(file));
-                Assert.Equal("SCP", file["type"]);
-                Assert.Equal("192.0.2.10", file["Address"]);
-                Assert.Equal("/opt/up", file["Path"]);
-                Assert.Equal("WTNet control", file["SCPEndControl"]);
+                Assert.Equal("SCP", (string)file["type"]);
+                Assert.Equal("192.0.2.10", (string)file["Address"]);
+                Assert.Equal("/opt/up", (string)file["Path"]);
+                Assert.Equal("Copy only", (string)file["SCPEndControl"]);
                 // User and password are encoded with a salt as long as the longer of them.
                 Assert.Equal(9, ((string)file["Salt"]).Length);
                 Assert.Matches("^[0-9A-F]{10}$", (string)file["User"]);
@@ -173,10 +175,10 @@ namespace MelleRen.Tests
                 Answer(ok);
                 Click(screen, "3", "x", "", new string[0]);
                 Answer(ok);
-                Click(screen, "3", "x", "", unknown);
+                Click(screen, "3", "x", "", new[] { unknown });
                 Answer(SaveAs(zip));
                 Answer(ok);
-                Click(screen, "", "x", "", mot);
+                Click(screen, "", "x", "", new[] { mot });
                 Assert.Equal(new[] { strings.IOT_NO_FILE, strings.IOT_UNKNOW_CPU, strings.IOT_GEN_ERROR }, messages);
                 Assert.Equal(strings.IOT_GEN_ERROR, Get<RichTextBox>(screen, "richTextBox1").Text);
             });
@@ -197,7 +199,7 @@ namespace MelleRen.Tests
                 Settings.Default.LastPath = output;
                 Answer(Press("OK"));
                 Reply(2, "pkg.zip", "0", "RX1app.mot", "1");
-                Click(screen, "3", "New firmware", "", mot, pkg);
+                Click(screen, "3", "New firmware", "", new[] { mot, pkg });
                 var view = Get<RichTextBox>(screen, "richTextBox1").Text;
                 Assert.DoesNotContain("Blocks", view);
                 Assert.Contains("Starting LZO Packer", view);

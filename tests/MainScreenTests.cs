@@ -68,6 +68,7 @@ namespace MelleRen.Tests
             var dir = TempDir("show");
             var options = TestFiles.Mot(Path.Combine(dir, "XT1-r-b-c~app.mot"), 0x2A, 3, 0xFFFC0000);
             var plain = TestFiles.Mot(Path.Combine(dir, "RX1app.mot"), 0x2B, 3, 0xFFF00000);
+            var inFolder = TestFiles.Mot(Path.Combine(TempDir("PROGRA~1-r-b-c"), "RX1~plain.mot"), 0x2B, 3, 0xFFF00000);
             Run(screen =>
             {
                 Call(screen, "AddFile", options);
@@ -82,6 +83,13 @@ namespace MelleRen.Tests
                 Assert.Equal("57600:b3", Get<ComboBox>(screen, "combo_Speed").SelectedItem);
                 Assert.Equal(strings.PARSE_FILENAME_INFO_OK, Get<ToolStripStatusLabel>(screen, "StatusText").Text);
                 Assert.True(Get<ToolStripButton>(screen, "btn_FlashCPU").Visible);
+
+                // The folder's name holds no options.
+                Call(screen, "showFile", inFolder, true);
+                Assert.True(Get<CheckBox>(screen, "cBx_external").Checked);
+                Assert.False(Get<CheckBox>(screen, "cBx_ResetCPU").Checked);
+                Assert.True(Get<RadioButton>(screen, "rBt_WTMode").Checked);
+                Assert.False(Get<CheckBox>(screen, "cBx_checkFlashProcess").Checked);
 
                 // Without '~' there are no options: both memories, application mode, no reset, no check.
                 Call(screen, "showFile", plain, true);

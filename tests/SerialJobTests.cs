@@ -196,7 +196,10 @@ namespace MelleRen.Tests
             var file = TestFiles.Mot(Path.Combine(TestUi.TempDir("boot1"), "XT1-b-c~boot.mot"), 0x22, 20, 0xFFFC0000, 0xFFFFFF80);
             using (var board = new Board("boot1"))
             {
-                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Download(board, file, Mode(true, true)));
+                var texts = OnScreen(board, file, Program);
+                Assert.Contains(strings.VERIFY_MEMORY, texts);
+                Assert.DoesNotContain("error", string.Join("\n", texts), StringComparison.OrdinalIgnoreCase);
+                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
                 board.Dispose();
                 Assert.Equal(Image(file, 0xFFFC0000, 0x40000), Image(Path.Combine(board.Dir, "memory.mot"), 0xFFFC0000, 0x40000));
             }
@@ -270,10 +273,10 @@ namespace MelleRen.Tests
         }
 
         /// <summary>
-        /// Picks the board's port and the file in a MainScreen, starts the job with start and
-        /// returns the status texts until the job ended.
+        /// Picks the board's port and the file in a MainScreen, runs the jobs one after the other,
+        /// each to its end, and returns the status texts.
         /// </summary>
-        static List<string> OnScreen(Board board, string file, Action<MainScreen> start)
+        static List<string> OnScreen(Board board, string file, params Action<MainScreen>[] jobs)
         {
             var texts = new List<string>();
             GC.Collect();
@@ -285,28 +288,37 @@ namespace MelleRen.Tests
                 TestUi.Call(screen, "showFile", file, true);
                 TestUi.Get<ComboBox>(screen, "ComPortBox").SelectedItem = "/de" + board.Port;
                 status.TextChanged += (s, e) => texts.Add(status.Text);
-                start(screen);
-                TestUi.Answer(TestUi.Press("OK"));
-                Assert.True(TestUi.WaitFor(() => TestUi.Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
-                    TestUi.Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 30000));
+                foreach (var job in jobs)
+                {
+                    // The confirmation before a download, and the message after a failed job.
+                    for (var i = 0; i < 2; i++)
+                        TestUi.Answer(form => TestUi.Press("Yes")(form) || TestUi.Press("OK")(form));
+                    job(screen);
+                    Assert.True(TestUi.WaitFor(() => TestUi.Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
+                        TestUi.Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 30000));
+                }
             });
             return texts;
         }
 
+        static void Program(MainScreen screen)
+        {
+            TestUi.Call(screen, "ProgFile", false);
+        }
+
         [Fact]
-        public void RetryFieldLetsTheDownloadGoOnAfterAMissingAcknowledgement()
+        public void RetryFieldGivesEachDownloadItsRetries()
         {
             var file = AppFile("XT1~app.mot");
             using (var board = new Board("app", "--skip-ack 3"))
             {
                 var texts = OnScreen(board, file, screen =>
                 {
-                    TestUi.Get<TextBox>(screen, "tBx_retry").Text = "2";
-                    TestUi.Answer(TestUi.Press("Yes"));
-                    TestUi.Call(screen, "ProgFile", false);
-                });
-                Assert.Contains(strings.MEMORY_PROGRAMMING + " - R1", texts);
-                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
+                    TestUi.Get<TextBox>(screen, "tBx_retry").Text = "1";
+                    Program(screen);
+                }, Program);
+                Assert.Equal(2, texts.Count(t => t == strings.MEMORY_PROGRAMMING + " - R0"));
+                Assert.Equal(2, texts.Count(t => t == strings.FILE_SUCCESSFULLY_PROGRAMMED));
             }
         }
 
