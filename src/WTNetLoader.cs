@@ -22,15 +22,16 @@ namespace MelleRen
     public const uint ReplyId = 0x18DAF100;
 
     /// <summary>
-    /// Start and size of the internal flash (the bootloader windows of DownLoader.FlashFile), then
-    /// of the external flash (the S3 prefixes 01..08 DownLoader filters as external), by the first
-    /// three characters of the file name.
+    /// Start and size of the internal flash (for XT1, X71 and X65 the bootloader windows of
+    /// DownLoader.FlashFile, X65's with its option memory; for RX1 the top 16 MB), then of the
+    /// external flash (the S3 prefixes 01..08 DownLoader filters as external), by the first three
+    /// characters of the file name.
     /// </summary>
     private static readonly Dictionary<string, ulong[]> memoryWindows = new Dictionary<string, ulong[]>
     {
       { "XT1", new ulong[] { 0xFFFC0000, 0x40000 } },
       { "X71", new ulong[] { 0xFFC00000, 0x400000 } },
-      { "X65", new ulong[] { 0xFE800000, 0x1800000 } },
+      { "X65", new ulong[] { 0xFE7F5D00, 0x180A300 } },
       { "RX1", new ulong[] { 0xFF000000, 0x1000000, 0x01000000, 0x08000000 } }
     };
 

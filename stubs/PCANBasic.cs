@@ -2,7 +2,7 @@
 // Only the members CAN.cs uses. Without the environment setting MELLEREN_PCAN=on it answers as a
 // PC with the driver but no adapter. With it, the adapter serves the USB channels (handles
 // 0x51..0x58, controller number = handle - 0x51) on a bus with one simulated node:
-//   MELLEREN_PCAN_NODE  node ID (default 0x20); the node sends frame 0x700 + ID every 500 ms
+//   MELLEREN_PCAN_NODE  node ID (default 0x20); the node sends frame 0x700 + ID every 100 ms
 //   MELLEREN_PCAN_DIR   folder the node writes the lines it took to (default ./pcan-node)
 //   MELLEREN_PCAN_CRC   "start-end" in hex: window of the CRC-16 Kermit the node answers (else 0)
 // The node answers WTNetLoader's exchange (see WTNetLoader.cs) from what it receives.
@@ -134,7 +134,8 @@ namespace Peak.Can.Basic
                     msg = received.Dequeue();
                     return TPCANStatus.PCAN_ERROR_OK;
                 }
-                if ((DateTime.Now - lastHeartbeat).TotalMilliseconds < 500)
+                // More often than MainScreen looks (every 333 ms), so that each look finds the node.
+                if ((DateTime.Now - lastHeartbeat).TotalMilliseconds < 100)
                     return TPCANStatus.PCAN_ERROR_QRCVEMPTY;
                 lastHeartbeat = DateTime.Now;
                 msg = new TPCANMsg { ID = 0x700 + node, LEN = 1, DATA = new byte[8] { 5, 0, 0, 0, 0, 0, 0, 0 } };
@@ -157,7 +158,8 @@ namespace Peak.Can.Basic
         /// <summary>
         /// The simulated node: 'P' starts a download, 'D' carries up to 7 bytes of a line, 'U'
         /// ends the line, 'X' ends the download and is answered with the line count and the
-        /// check, 'R' resets. Answers go to WTNetLoader.ReplyId + node.
+        /// check. 'R' (reset) is taken without an answer: the simulated node has nothing to restart.
+        /// Answers go to WTNetLoader.ReplyId + node.
         /// </summary>
         static void NodeTakes(TPCANMsg msg)
         {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static MelleRen.Tests.TestUi;
@@ -36,52 +34,37 @@ namespace MelleRen.Tests
         }
 
         /// <summary>
-        /// Runs DownLoader.FlashFile as MainScreen.ProgFile does with "CAN WTNetwork" chosen and
-        /// returns the status texts; the worker must end without an error.
+        /// Picks "CAN WTNetwork" and the file in a MainScreen (its name and 2nd line set the options
+        /// and the CAN ID), sets another CAN ID when one is given, programs and returns the status
+        /// texts until the job ended.
         /// </summary>
-        static List<string> Program(string file, string canId, DownloadFileInfoClass mode)
+        static List<string> Program(string file, string canId = null)
         {
             var texts = new List<string>();
-            var loader = new DownLoader();
-            loader.SetComPort("CAN WTNetwork".Substring(3));
-            Assert.True(loader.CheckFile(file));
-            loader.canSpeed = "250K";
-            var done = new ManualResetEvent(false);
-            Exception error = null;
-            var worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
-            loader.SetBackgroundWorker(worker, mode, canId, "");
-            worker.DoWork += loader.FlashFile;
-            worker.ProgressChanged += (s, e) =>
+            Run(screen =>
             {
-                lock (texts)
-                    texts.Add(e.UserState as string);
-                if (e.ProgressPercentage >= 100)
-                    worker.CancelAsync();
-            };
-            worker.RunWorkerCompleted += (s, e) => { error = e.Error; done.Set(); };
-            worker.RunWorkerAsync();
-            Assert.True(done.WaitOne(60000));
-            Assert.Null(error);
-            Assert.False(Get<bool>(loader, "FlashingNow"));
+                var status = Get<ToolStripStatusLabel>(screen, "StatusText");
+                Call(screen, "AddFile", file);
+                Call(screen, "showFile", file, true);
+                Get<ComboBox>(screen, "ComPortBox").SelectedItem = "CAN WTNetwork";
+                if (canId != null)
+                    Get<TextBox>(screen, "tbx_CANID").Text = canId;
+                status.TextChanged += (s, e) => texts.Add(status.Text);
+                // The confirmation before the download, and the message after a failed one.
+                for (var i = 0; i < 2; i++)
+                    Answer(form => Press("Yes")(form) || Press("OK")(form));
+                Call(screen, "ProgFile", false);
+                Assert.True(WaitFor(() => Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
+                    Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 60000));
+            });
             return texts;
-        }
-
-        static DownloadFileInfoClass Mode(bool check = false)
-        {
-            var mode = new DownloadFileInfoClass();
-            mode.SetFlashToStore(true, true);
-            mode.ValidateFlashing(check);
-            mode.SetCOMRetry(0);
-            return mode;
         }
 
         [Fact]
         public void ProgramsTheFileIntoTheNode()
         {
             var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1-r~app.mot"), 0x2A, 20, 0xFFFC0000);
-            var mode = Mode();
-            mode.SetCPUReset(true);
-            var texts = Program(file, "0x2A", mode);
+            var texts = Program(file);
             Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
             Assert.Contains(strings.MEMORY_PROGRAMMING, texts);
             Assert.Contains(strings.RESET_CPU, texts);
@@ -93,12 +76,12 @@ namespace MelleRen.Tests
         {
             var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1-cK~app.mot"), 0x2A, 4, 0xFFFC0000);
             Environment.SetEnvironmentVariable("MELLEREN_PCAN_CRC", "0FFFF800-FFFFFFFF");
-            Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Program(file, "0x2A", Mode(true)).Last());
+            Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Program(file).Last());
 
             // A node that checks another window answers another CRC.
             Environment.SetEnvironmentVariable("MELLEREN_PCAN_CRC", "FFFC0010-FFFFFFFF");
             var expected = new Crc16(Crc16Mode.CcittKermit).ComputeChecksumFromFile_16Kermit(file, 0x0FFFF800, 0xFFFFFFFF);
-            var result = Program(file, "0x2A", Mode(true)).Last();
+            var result = Program(file).Last();
             Assert.StartsWith(strings.APPLICATION_FLASH_ERROR1, result);
             Assert.EndsWith(" - " + expected, result);
         }
@@ -107,8 +90,8 @@ namespace MelleRen.Tests
         public void NoNodeOrNoCanIdEndsInTheErrorText()
         {
             var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1app.mot"), 0x2A, 3, 0xFFFC0000);
-            Assert.Equal(strings.NO_CPU_IN_APPLICATION_MODE_FOUND, Program(file, "0x33", Mode()).Last());
-            Assert.Equal(strings.SELECTION_MISSING + ": CAN ID", Program(file, "", Mode()).Last());
+            Assert.Equal(strings.NO_CPU_IN_APPLICATION_MODE_FOUND, Program(file, "0x33").Last());
+            Assert.Equal(strings.SELECTION_MISSING + ": CAN ID", Program(file, "").Last());
             Assert.False(File.Exists(Path.Combine(nodeDir, "node2A.mot")));
         }
 

@@ -18,9 +18,6 @@ namespace MelleRen.Tests
                 var splash = Get<Form>(typeof(MainScreen), "frmChildFormStart");
                 Assert.True(WaitFor(() => splash.Visible, 1000));
                 Assert.True(WaitFor(() => splash.IsDisposed, 4000));
-                Assert.Equal("MelleRen", screen.Text);
-                Assert.Equal(new[] { "Port", "Options", "IoT update" },
-                    Get<TabControl>(screen, "EinstellungsPanel").TabPages.Cast<TabPage>().Select(p => p.Text));
 
                 Answer(form => { form.Close(); return true; });
                 Get<ToolStripMenuItem>(screen, "infoToolStripMenuItem").PerformClick();

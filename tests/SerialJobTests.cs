@@ -127,14 +127,14 @@ namespace MelleRen.Tests
             });
         }
 
-        static string Interconnect(Board board, string file, bool delete = false)
+        static string Interconnect(Board board, string file)
         {
             Pick(board, file);
             var ic = new Interconnect();
             return Run(worker =>
             {
                 ic.SetBackgroundWorker(worker);
-                return delete ? ic.DeleteFile : (DoWorkEventHandler)ic.FlashFile;
+                return ic.FlashFile;
             });
         }
 
@@ -231,20 +231,6 @@ namespace MelleRen.Tests
         }
 
         [Fact]
-        public void InterconnectDeletesAFileTheBoardHoldsOnly()
-        {
-            var file = Path.Combine(TestUi.TempDir("ic"), "old.param");
-            File.WriteAllText(file, "x");
-            using (var board = new Board("app"))
-            {
-                File.WriteAllText(Path.Combine(board.Dir, "old.param"), "kept on the board");
-                Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, Interconnect(board, file, true));
-                Assert.False(File.Exists(Path.Combine(board.Dir, "old.param")));
-                Assert.Equal(strings.FILE_NOT_FOUND, Interconnect(board, file, true));
-            }
-        }
-
-        [Fact]
         public void BootloaderReadBackFindsACellThatDidNotProgram()
         {
             var file = TestFiles.Mot(Path.Combine(TestUi.TempDir("boot1"), "XT1-b-c~boot.mot"), 0x22, 20, 0xFFFC0000);
@@ -330,10 +316,12 @@ namespace MelleRen.Tests
             using (var board = new Board("app"))
             {
                 File.WriteAllText(Path.Combine(board.Dir, "old.id"), "kept on the board");
-                var texts = OnScreen(board, file,
-                    screen => TestUi.Get<ToolStripMenuItem>(screen, "toolStripMenuItem1").PerformClick());
+                Action<MainScreen> delete = screen => TestUi.Get<ToolStripMenuItem>(screen, "toolStripMenuItem1").PerformClick();
+                var texts = OnScreen(board, file, delete);
                 Assert.Equal(strings.FILE_SUCCESSFULLY_PROGRAMMED, texts.Last());
                 Assert.False(File.Exists(Path.Combine(board.Dir, "old.id")));
+                // A file the board does not hold.
+                Assert.Equal(strings.FILE_NOT_FOUND, OnScreen(board, file, delete).Last());
             }
         }
 
