@@ -50,12 +50,7 @@ namespace MelleRen.Tests
                 if (canId != null)
                     Get<TextBox>(screen, "tbx_CANID").Text = canId;
                 status.TextChanged += (s, e) => texts.Add(status.Text);
-                // The confirmation before the download, and the message after a failed one.
-                for (var i = 0; i < 2; i++)
-                    Answer(form => Press("Yes")(form) || Press("OK")(form));
-                Call(screen, "ProgFile", false);
-                Assert.True(WaitFor(() => Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
-                    Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 60000));
+                Assert.True(RunJob(screen, s => Call(s, "ProgFile", false), 60000));
             });
             return texts;
         }

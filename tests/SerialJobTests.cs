@@ -275,14 +275,7 @@ namespace MelleRen.Tests
                 TestUi.Get<ComboBox>(screen, "ComPortBox").SelectedItem = "/de" + board.Port;
                 status.TextChanged += (s, e) => texts.Add(status.Text);
                 foreach (var job in jobs)
-                {
-                    // The confirmation before a download, and the message after a failed job.
-                    for (var i = 0; i < 2; i++)
-                        TestUi.Answer(form => TestUi.Press("Yes")(form) || TestUi.Press("OK")(form));
-                    job(screen);
-                    Assert.True(TestUi.WaitFor(() => TestUi.Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
-                        TestUi.Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, 30000));
-                }
+                    Assert.True(TestUi.RunJob(screen, job, 30000));
             });
             return texts;
         }

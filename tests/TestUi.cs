@@ -173,6 +173,19 @@ namespace MelleRen.Tests
             timer.Start();
         }
 
+        /// <summary>
+        /// Starts a job of the screen, answers the confirmation before it and the message after a
+        /// failed one, and tells whether the job ended within ms milliseconds.
+        /// </summary>
+        public static bool RunJob(MainScreen screen, Action<MainScreen> job, int ms)
+        {
+            for (var i = 0; i < 2; i++)
+                Answer(form => Press("Yes")(form) || Press("OK")(form));
+            job(screen);
+            return WaitFor(() => Get<ToolStripProgressBar>(screen, "prgBar").Value == 0 &&
+                Get<System.Windows.Forms.Timer>(typeof(MainScreen), "_timer100m").Enabled, ms);
+        }
+
         /// <summary>Closes the dialog with the button whose text is given.</summary>
         public static Func<Form, bool> Press(string button)
         {
