@@ -86,8 +86,8 @@ namespace MelleRen
             }
 
             dllFound = true;
-            // A missing PCAN-Basic native library only clears dllFound here; the GetValue calls
-            // below are outside the try.
+            // Without the PCAN-Basic native library only dllFound is cleared and the port name
+            // says the port is invalid.
             try
             {
                 connectionResult = PCANBasic.Initialize(m_PcanHandle, m_Baudrate);
@@ -96,6 +96,8 @@ namespace MelleRen
 
             {
                 dllFound = false;
+                canPortName = "Invalid CAN port";
+                return;
             }
            TPCANStatus result = PCANBasic.GetValue(m_PcanHandle, TPCANParameter.PCAN_HARDWARE_NAME, strBuffer1, 256);
 
@@ -139,10 +141,6 @@ namespace MelleRen
 
         {
 
-            // The handle is read again from the settings here, so if CANPort changed since
-            // InitCan, a different channel is uninitialised.
-            m_PcanHandle = getCanHandle();
-
             // Exceptions are swallowed because a finalizer that throws would end the process.
             try
             {
@@ -181,8 +179,9 @@ namespace MelleRen
                 msg.DATA[i] = data[i];
             }
             // When the channel is reported as not initialised it is closed and reopened, but the
-            // frame is not sent again and true is still returned.
-            if(PCANBasic.Write(m_PcanHandle, ref msg) == TPCANStatus.PCAN_ERROR_INITIALIZE)
+            // frame is not sent again. True only when the frame was sent.
+            TPCANStatus result = PCANBasic.Write(m_PcanHandle, ref msg);
+            if(result == TPCANStatus.PCAN_ERROR_INITIALIZE)
             {
                 UInitCan();
 
@@ -191,7 +190,7 @@ namespace MelleRen
                 InitCan(speed);
 
             }
-            return (true);
+            return (result == TPCANStatus.PCAN_ERROR_OK);
         }
 
         public TPCANStatus readAll(out TPCANMsg CANMsg)
@@ -201,8 +200,7 @@ namespace MelleRen
 
             result = PCANBasic.Read(m_PcanHandle, out CANMsg, out canTimeStamp);
 
-            // Any status other than OK, empty queue or not initialised is returned as OK, so
-            // callers treat bus errors as a received frame.
+            // Every status is returned as read, so a bus error is not taken for a received frame.
             switch (result)
             {
 
@@ -213,7 +211,6 @@ namespace MelleRen
                 case TPCANStatus.PCAN_ERROR_INITIALIZE:
                     break;
                 default:
-                    result = TPCANStatus.PCAN_ERROR_OK;
                     break;
 
             }

@@ -17,7 +17,7 @@ namespace MelleRen
 
     public class Crc16
     {
-        static ushort[] table = new ushort[256];
+        ushort[] table = new ushort[256];
 
         /// <summary>
         /// Computes a Kermit CRC-16 over S3 record data whose record address lies in [start, ende).
@@ -127,8 +127,7 @@ namespace MelleRen
         }
 
         /// <summary>
-        /// The table is static, so building a second Crc16 with a different mode overwrites the
-        /// table used by every instance.
+        /// Builds this instance's table for the mode's polynomial.
         /// </summary>
         public Crc16(Crc16Mode mode)
         {

@@ -255,10 +255,10 @@ namespace MelleRen
           while ((str = streamReader.ReadLine()) != null)
           {
             ++num1;
-            if (str.Substring(0, 2) == "S3" &&
+            if (str.StartsWith("S3") &&
                 FindExactlyThisString(str.Substring(4, 2), validExternalPrefix) && !downloadMode.externalFlash)
               --num1;
-            if (str.Substring(0, 2) == "S3" && str.Substring(4, 2) == "FF" && !downloadMode.internalFlash)
+            if (str.StartsWith("S3") && str.Substring(4, 2) == "FF" && !downloadMode.internalFlash)
               --num1;
             _bgW_Flashing.ReportProgress(0, strings.READING_MOT_FILE);
           }
@@ -409,10 +409,10 @@ namespace MelleRen
         {
           // The same filters as the counting pass in FlashFile, so the progress total matches the
           // lines sent.
-          if (!(str1.Substring(0, 2) == "S3") ||
+          if (!str1.StartsWith("S3") ||
               !FindExactlyThisString(str1.Substring(4, 2), validExternalPrefix) || downloadMode.externalFlash)
           {
-            if (str1.Substring(0, 2) != "S3" || str1.Substring(4, 2) != "FF" || downloadMode.internalFlash)
+            if (!str1.StartsWith("S3") || str1.Substring(4, 2) != "FF" || downloadMode.internalFlash)
             {
               // S5 and S6 count records and lines of three characters or fewer are never sent.
               if (str1.Length <= 3 || str1.Substring(0, 2) == "S5" || str1.Substring(0, 2) == "S6")

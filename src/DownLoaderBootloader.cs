@@ -276,6 +276,7 @@ namespace MelleRen
                                 errAddr = true;
                                 retString = strings.BOOTLOADER_FLASH_ERROR7;
                                 _bgW_Flashing.ReportProgress(0, retString);
+                                break;
                             }
                         }
                         else
@@ -297,7 +298,7 @@ namespace MelleRen
                     snd80[3] = 0xFF;
                     snd80[4] = 0xFF;
                     rec = SendCommand(snd80, 5, 1, 0);
-                    if (rec[0] != 0x06)
+                    if (!errAddr && rec[0] != 0x06)
                     {
                         errAddr = true;
                         retString = strings.BOOTLOADER_FLASH_ERROR8;

@@ -375,7 +375,8 @@ namespace MelleRen
                         Thread.Sleep(1000);
                         daten = new byte[100];
                         port.Read(daten, 0, 7);
-                        ret = CheckRcvData();
+                        // A block the device refused keeps the whole write failed.
+                        ret &= CheckRcvData();
                         break;
 
                 }

@@ -383,8 +383,8 @@ namespace MelleRen
 						{
 						Path.GetFileName(Properties.Settings.Default.MotFileHistory[i]),
 						text
-						}, i);
-						if ((File.GetAttributes(Properties.Settings.Default.MotFileHistory[i]) & FileAttributes.Directory) == FileAttributes.Directory)
+						}, HistoryImageList.Images.Count);
+						if (Directory.Exists(Properties.Settings.Default.MotFileHistory[i]))
 						{
 							HistoryImageList.Images.Add(Properties.Resources.Folder_Open_16);
 						}
@@ -893,9 +893,9 @@ namespace MelleRen
 				return;
 			}
 			string text = "";
-			_can = null;
 			if (IsInterconnectFileActiveNow())
 			{
+				_can = null;
 				_timer100m.Stop();
 				FunctionDuringProgramming(state: false);
 				using (bgW_Flashing = new BackgroundWorker())
@@ -950,6 +950,7 @@ namespace MelleRen
 				}
 				if (dialogResult == DialogResult.Yes)
 				{
+					_can = null;
 					_timer100m.Stop();
 					FunctionDuringProgramming(state: false);
 					_DownLoader.canSpeed = combo_canSpeed.Text;
@@ -1250,6 +1251,7 @@ namespace MelleRen
 					{
 						text7 = "\n\n" + process.StandardOutput.ReadToEnd();
 					}
+					process.Dispose();
 					System.IO.FileInfo fileInfo = new System.IO.FileInfo(text3);
 					string text8 = text3.Replace("update01", fileInfo.Length.ToString("X8"));
 					File.Delete(text8);

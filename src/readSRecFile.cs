@@ -22,7 +22,8 @@ namespace MelleRen
       // The count byte covers the address, the data and the checksum. The loop stops at 2*count+2,
       // so the checksum pair is left out.
       var num = Convert.ToInt16(inputline.Substring(2, 2), 16);
-      for (var index = address_size + 4U; index < 2 * num + 2; index += 2U)
+      // Bytes past the end of the image are left out.
+      for (var index = address_size + 4U; index < 2 * num + 2 && pos < (ulong) memory.Length; index += 2U)
       {
         var num2 = Convert.ToUInt32(inputline.Substring((int) index, 2), 16);
         memory[pos] = (byte) (num2 & byte.MaxValue);
@@ -42,6 +43,7 @@ namespace MelleRen
       ulong num2 = 0;
       var showLowerAddressWarning = true;
       lowest_address = 0UL;
+      highest_address = 0UL;
       dataFound = false;
       memory = new byte[Size];
       for (ulong index = 0; index < Size; ++index)
@@ -51,7 +53,7 @@ namespace MelleRen
         string str;
         while ((str = streamReader.ReadLine()) != null)
         {
-          if (str.Substring(0, 1) == "S")
+          if (str.StartsWith("S"))
           {
             startIndex = 0;
             switch (str.Substring(1, 1))
@@ -60,13 +62,13 @@ namespace MelleRen
                 var address_size1 = 4U;
                 num2 = Convert.ToUInt64(str.Substring(4, 4), 16);
                 if (num2 >= startAddress && num2 < startAddress + Size)
-                  startIndex = convert_line(1U, str, num2 - startAddress, address_size1) - 2UL;
+                  startIndex = convert_line(1U, str, num2 - startAddress, address_size1) - 3UL;
                 break;
               case "2":
                 var address_size2 = 6U;
                 num2 = Convert.ToUInt64(str.Substring(4, 6), 16);
                 if (num2 >= startAddress && num2 < startAddress + Size)
-                  startIndex = convert_line(2U, str, num2 - startAddress, address_size2) - 3UL;
+                  startIndex = convert_line(2U, str, num2 - startAddress, address_size2) - 4UL;
                 break;
               case "3":
                 var address_size3 = 8U;

@@ -50,6 +50,12 @@ namespace MelleRen.Tests
                 Assert.Equal(ldr, Settings.Default.LastFile);
 
                 File.Delete(ldr);
+                // Listed again (as at a start), the missing file keeps its place and the entry after it its image.
+                Call(screen, "UpdateFileHistory");
+                var folder = list.Items.Cast<ListViewItem>().Last();
+                folder.Selected = true;
+                Pump(50);
+                folder.Selected = false;
                 Answer(Press("Yes"));
                 list.Items.Cast<ListViewItem>().First(i => i.Text == "b.ldr").Selected = true;
                 Pump(50);
