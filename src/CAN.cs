@@ -86,8 +86,10 @@ namespace MelleRen
             }
 
             dllFound = true;
-            // Without the PCAN-Basic native library only dllFound is cleared and the port name
-            // says the port is invalid.
+            // Stays at this text unless the hardware name can be read; a channel number is
+            // appended only when it can also be read. Without the PCAN-Basic native library only
+            // dllFound is cleared.
+            canPortName = "Invalid CAN port";
             try
             {
                 connectionResult = PCANBasic.Initialize(m_PcanHandle, m_Baudrate);
@@ -96,14 +98,9 @@ namespace MelleRen
 
             {
                 dllFound = false;
-                canPortName = "Invalid CAN port";
                 return;
             }
            TPCANStatus result = PCANBasic.GetValue(m_PcanHandle, TPCANParameter.PCAN_HARDWARE_NAME, strBuffer1, 256);
-
-            // Stays at this text unless the hardware name can be read; a channel number is
-            // appended only when it can also be read.
-            canPortName = "Invalid CAN port";
 
             if (result == TPCANStatus.PCAN_ERROR_OK)
             {
