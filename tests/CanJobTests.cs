@@ -104,6 +104,16 @@ namespace MelleRen.Tests
                 Assert.Equal("PCAN-USB stand-in- Port2", status.Text);
                 Assert.True(WaitFor(() => status.Text == "CAN ID(s) am Bus: 0x2A", 6000), status.Text);
 
+                // Answering No to the programming question leaves the bus watched.
+                var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1app.mot"), 0x2A, 3, 0xFFFC0000);
+                Call(screen, "AddFile", file);
+                Call(screen, "showFile", file, true);
+                ports.SelectedItem = "CAN WTNetwork";
+                Answer(Press("No"));
+                Call(screen, "ProgFile", false);
+                status.Text = "";
+                Assert.True(WaitFor(() => status.Text == "CAN ID(s) am Bus: 0x2A", 6000), status.Text);
+
                 // Without an adapter the port list names the driver's answer.
                 Environment.SetEnvironmentVariable("MELLEREN_PCAN", null);
                 Call(screen, "updateComPorts");
