@@ -198,20 +198,6 @@ namespace MelleRen
             result = PCANBasic.Read(m_PcanHandle, out CANMsg, out canTimeStamp);
 
             // Every status is returned as read, so a bus error is not taken for a received frame.
-            switch (result)
-            {
-
-                case TPCANStatus.PCAN_ERROR_OK:
-                    break;
-                case TPCANStatus.PCAN_ERROR_QRCVEMPTY:
-                    break;
-                case TPCANStatus.PCAN_ERROR_INITIALIZE:
-                    break;
-                default:
-                    break;
-
-            }
-
             if(result == TPCANStatus.PCAN_ERROR_INITIALIZE)
             {
                 UInitCan();

@@ -108,7 +108,6 @@ namespace MelleRen.Tests
                 var file = TestFiles.Mot(Path.Combine(TempDir("can"), "XT1app.mot"), 0x2A, 3, 0xFFFC0000);
                 Call(screen, "AddFile", file);
                 Call(screen, "showFile", file, true);
-                ports.SelectedItem = "CAN WTNetwork";
                 Answer(Press("No"));
                 Call(screen, "ProgFile", false);
                 status.Text = "";
