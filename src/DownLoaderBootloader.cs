@@ -17,7 +17,7 @@ namespace MelleRen
         private UInt64 ulStart;
         private UInt64 ulSize;
         private UInt64 deviceCode;
-        private readSRecFile SRecFileHanlder;
+        private readSRecFile SRecFileHandler;
         private Byte[] data;
         private static SerialPort _serialPort;
         private static BackgroundWorker _bgW_Flashing;
@@ -30,7 +30,7 @@ namespace MelleRen
             ulStart = start;
             ulSize = Size;
 
-            SRecFileHanlder = new readSRecFile(File);
+            SRecFileHandler = new readSRecFile(File);
             _serialPort = comPort;
             _bgW_Flashing = worker;
             deviceCode = dCode;
@@ -49,7 +49,7 @@ namespace MelleRen
             string retString = strings.FILE_SUCCESSFULLY_PROGRAMMED;
             // The whole range ulStart..ulStart+ulSize is loaded up front. The write loops index
             // into this array by offset from ulStart.
-            data = SRecFileHanlder.readfile(ulStart, ulSize, false);
+            data = SRecFileHandler.readfile(ulStart, ulSize, false);
 
             // Open() throws on a port that is already open, so the port is closed first and any
             // error from that is ignored.
@@ -811,7 +811,7 @@ namespace MelleRen
         /// </summary>
         public Byte[] SendCommand(Byte[] command, int lengthWrite, int lengthReceive, int WaitBeforeRead)
         {
-            Byte chekcSum = 0x00;
+            Byte checkSum = 0x00;
             int index = 0;
             Byte[] rec = new Byte[lengthReceive];
             _serialPort.DiscardInBuffer();
@@ -825,12 +825,12 @@ namespace MelleRen
 
             while (index < lengthWrite)
             {
-                chekcSum += command[index];
+                checkSum += command[index];
                 index++;
             }
             if (lengthWrite > 1)
             {
-                command[0] = (Byte)(((0x100 - chekcSum) & 0xFF));
+                command[0] = (Byte)(((0x100 - checkSum) & 0xFF));
                 _serialPort.Write(command, 0, 1);
             }
             index = 0;
@@ -863,7 +863,7 @@ namespace MelleRen
         /// </summary>
         public Byte[] SendCommandV2(Byte[] command, int lengthWrite, int lengthReceive, int WaitBeforeRead)
         {
-            Byte chekcSum = 0x00;
+            Byte checkSum = 0x00;
             int index = 0x01;
             // Always 100 bytes, so callers can index the reply (e.g. rec[3]) even when they asked
             // for fewer bytes.
@@ -880,12 +880,12 @@ namespace MelleRen
             // length 1 with code 0x38 gives 0x00 + 0x01 + 0x38 = 0x39, so the checksum is 0xC7.
             while (index <= lengthWrite+2)
             {
-                chekcSum += command[index];
+                checkSum += command[index];
                 index++;
             }
             if (lengthWrite > 0)
             {
-                command[index] = (Byte)(((0x100 - chekcSum) & 0xFF));
+                command[index] = (Byte)(((0x100 - checkSum) & 0xFF));
                 command[index + 1] = 0x03;
                 _serialPort.Write(command, 0, 5 + lengthWrite);
             }

@@ -39,7 +39,7 @@ namespace MelleRen
 		private ImageList HistoryImageList = new ImageList();
 		private static int btnProgrammingStatusOld = 0;
 		private static Form frmChildFormStart = new frmInfoscreen();
-		private static string oldListSelction = "";
+		private static string oldListSelection = "";
 		private static bool autoProgram = false;
 		private static bool autoClose = false;
 		private static bool autoProgramDelete = false;
@@ -84,7 +84,7 @@ namespace MelleRen
 			}
 			combo_canSpeed.SelectedItem = "250K";
 			combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
-			showFile(Properties.Settings.Default.LastFile, upadateSettings: true);
+			showFile(Properties.Settings.Default.LastFile, updateSettings: true);
 			combo_usbCANPort.SelectedItem = Properties.Settings.Default.CANPort;
 		}
 
@@ -96,7 +96,7 @@ namespace MelleRen
 			InitializeComponent();
 			_can = new CAN(combo_canSpeed.Text);
 			Properties.Settings.Default.LastFile = args[1];
-			showFile(Properties.Settings.Default.LastFile, upadateSettings: true);
+			showFile(Properties.Settings.Default.LastFile, updateSettings: true);
 			if (args[2].Contains("COM"))
 			{
 				Properties.Settings.Default.ComPort = args[2].Substring(3, args[2].Length - 3);
@@ -246,7 +246,7 @@ namespace MelleRen
 				{
 					AddFile(fileName);
 				}
-				showFile(openFileDialog.FileNames[openFileDialog.FileNames.Count() - 1], upadateSettings: true);
+				showFile(openFileDialog.FileNames[openFileDialog.FileNames.Count() - 1], updateSettings: true);
 			}
 		}
 
@@ -258,7 +258,7 @@ namespace MelleRen
 				if (folderBrowserDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
 				{
 					AddFile(folderBrowserDialog.SelectedPath);
-					showFile(folderBrowserDialog.SelectedPath, upadateSettings: true);
+					showFile(folderBrowserDialog.SelectedPath, updateSettings: true);
 					Properties.Settings.Default.LastPath = folderBrowserDialog.SelectedPath;
 					Properties.Settings.Default.Save();
 				}
@@ -470,14 +470,14 @@ namespace MelleRen
 					{
 						listViewItem.Selected = true;
 						listView1.Select();
-						if (oldListSelction != text)
+						if (oldListSelection != text)
 						{
-							showFile(text, upadateSettings: true);
-							oldListSelction = text;
+							showFile(text, updateSettings: true);
+							oldListSelection = text;
 						}
 						else
 						{
-							showFile(text, upadateSettings: false);
+							showFile(text, updateSettings: false);
 						}
 					}
 				}
@@ -495,14 +495,14 @@ namespace MelleRen
 					}
 					listViewItem.Selected = true;
 					listView1.Select();
-					if (oldListSelction != text)
+					if (oldListSelection != text)
 					{
-						showFile(text, upadateSettings: true);
-						oldListSelction = text;
+						showFile(text, updateSettings: true);
+						oldListSelection = text;
 					}
 					else
 					{
-						showFile(text, upadateSettings: false);
+						showFile(text, updateSettings: false);
 					}
 				}
 			}
@@ -528,13 +528,13 @@ namespace MelleRen
 				Properties.Settings.Default.Save();
 				if (Properties.Settings.Default.MotFileHistory.Count >= 1)
 				{
-					showFile(Properties.Settings.Default.MotFileHistory[0], upadateSettings: true);
+					showFile(Properties.Settings.Default.MotFileHistory[0], updateSettings: true);
 				}
 				else
 				{
 					Properties.Settings.Default.LastFile = "";
 					Properties.Settings.Default.Save();
-					showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+					showFile(Properties.Settings.Default.LastFile, updateSettings: false);
 				}
 			}
 			catch
@@ -606,7 +606,7 @@ namespace MelleRen
 			EinstellungsPanel.Refresh();
 		}
 
-		private void showFile(string motFile, bool upadateSettings)
+		private void showFile(string motFile, bool updateSettings)
 		{
 			if (IsValidFileType(motFile))
 			{
@@ -626,7 +626,7 @@ namespace MelleRen
 						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
 						Properties.Settings.Default.LastFile = motFile;
 						Properties.Settings.Default.Save();
-						if (upadateSettings)
+						if (updateSettings)
 						{
 							UpdateSettings();
 						}
@@ -887,7 +887,7 @@ namespace MelleRen
 
 		private void ProgFile(bool deleteFile = false)
 		{
-			showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+			showFile(Properties.Settings.Default.LastFile, updateSettings: false);
 			if (!btn_FlashCPU.Visible)
 			{
 				return;
@@ -1642,7 +1642,7 @@ namespace MelleRen
 			}
 			tb_iot_cid.Text = "";
 			label11.Visible = !cb_GenerateProemion.Checked;
-			showFile(Properties.Settings.Default.LastFile, upadateSettings: false);
+			showFile(Properties.Settings.Default.LastFile, updateSettings: false);
 		}
 
 		private void cb_IoTLight_CheckedChanged(object sender, EventArgs e)
