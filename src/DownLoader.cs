@@ -140,9 +140,9 @@ namespace MelleRen
         {
           try
           {
-            // 83 is 'S'; a file counts as an S-record file when its first line starts with it. An
-            // empty file makes ReadLine return null, and the catch turns that into false.
-            if (streamReader.ReadLine()[0] == 83)
+            // A file counts as an S-record file when its first line starts with 'S'. An empty file
+            // makes ReadLine return null, and the catch turns that into false.
+            if (streamReader.ReadLine()[0] == 'S')
             {
               File = FileName;
               return true;
@@ -185,61 +185,62 @@ namespace MelleRen
     public void FlashFile(object sender, DoWorkEventArgs e)
     {
       var downloadFile = true;
-      double num1 = -1.0;
-      var BaudRate = Properties.Settings.Default.Baudrate.Split(':')[1];
+      double lineCount = -1.0;
+      var baudCode = Properties.Settings.Default.Baudrate.Split(':')[1];
       var Buffer = new byte[1];
       // The hex code after ':' in the saved setting is the single byte sent to request the speed;
       // "115200:b4" gives 0xB4.
-      Buffer[0] = Convert.ToByte(long.Parse(BaudRate, System.Globalization.NumberStyles.HexNumber));
+      Buffer[0] = Convert.ToByte(long.Parse(baudCode, System.Globalization.NumberStyles.HexNumber));
       FlashingNow = true;
       if (downloadMode.RenesasMode)
       {
-        ulong num2 = 0;
-        ulong num3 = 0;
-        ulong num4 = 0;
-        var num5 = 0;
+        ulong windowStart = 0;
+        ulong windowEnd = 0;
+        ulong deviceCode = 0;
+        var baudRate = 0;
         foreach (var strBaudrate in strBaudrates)
         {
           // Turns the saved code back into its decimal baud rate for the bootloader path.
           if (long.Parse(strBaudrate.Split(':')[1], System.Globalization.NumberStyles.HexNumber) ==
               Buffer[0])
-            num5 = Convert.ToInt32(strBaudrate.Split(':')[0]);
+            baudRate = Convert.ToInt32(strBaudrate.Split(':')[0]);
         }
 
         // The first three characters of the file name pick the address window and the extra value
         // handed to the bootloader. A name shorter than three characters makes Substring throw.
         if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "XT1")
         {
-          num2 = 4294705152u;
-          num3 = 4294967295u;
-          num4 = 858796087u;
+          windowStart = 0xFFFC0000;
+          windowEnd = 0xFFFFFFFF;
+          deviceCode = 858796087u;
         }
 
         if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "X71")
         {
-          num2 = 4290772992u;
-          num3 = 4294967295u;
-          num4 = 858796087u;
+          windowStart = 0xFFC00000;
+          windowEnd = 0xFFFFFFFF;
+          deviceCode = 858796087u;
         }
 
         if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "X65")
         {
-          num2 = 4269759744u;
-          num3 = 4294967295u;
-          num4 = 2u;
+          windowStart = 0xFE7F5D00;
+          windowEnd = 0xFFFFFFFF;
+          deviceCode = 2u;
         }
 
-        // num3 stays 0 only when no prefix matched.
-        if (num3 == 0UL)
+        // windowEnd stays 0 only when no prefix matched.
+        if (windowEnd == 0UL)
         {
           _bgW_Flashing.ReportProgress(100, strings.CPU_NOT_SUPPORTED_IN_BOOTLADER_MODE);
           downloadFile = false;
         }
         else
         {
-          // The window size is inclusive: num3 - num2 + 1 is 0x40000 bytes for the XT1 range.
-          var downLoaderBootloader = new DownLoaderBootloader(File, num2, num3 - num2 + 1UL, num4, num5,
-            _serialPort, _bgW_Flashing, downloadMode);
+          // The window size is inclusive: windowEnd - windowStart + 1 is 0x40000 bytes for the XT1
+          // range.
+          var downLoaderBootloader = new DownLoaderBootloader(File, windowStart, windowEnd - windowStart + 1UL, deviceCode,
+            baudRate, _serialPort, _bgW_Flashing, downloadMode);
           _bgW_Flashing.ReportProgress(100, downLoaderBootloader.FlashFile());
           downloadFile = false;
         }
@@ -250,21 +251,21 @@ namespace MelleRen
         using (var streamReader = System.IO.File.OpenText(File))
         {
           string str;
-          // Counts the lines that will really be sent, for the progress percentage. num1 starts at
-          // -1, so a file needs at least three counted lines to pass the check below.
+          // Counts the lines that will really be sent, for the progress percentage. lineCount starts
+          // at -1, so a file needs at least three counted lines to pass the check below.
           while ((str = streamReader.ReadLine()) != null)
           {
-            ++num1;
+            ++lineCount;
             if (str.StartsWith("S3") &&
                 FindExactlyThisString(str.Substring(4, 2), validExternalPrefix) && !downloadMode.externalFlash)
-              --num1;
+              --lineCount;
             if (str.StartsWith("S3") && str.Substring(4, 2) == "FF" && !downloadMode.internalFlash)
-              --num1;
+              --lineCount;
             _bgW_Flashing.ReportProgress(0, strings.READING_MOT_FILE);
           }
         }
 
-        if (num1 < 2.0)
+        if (lineCount < 2.0)
         {
           _bgW_Flashing.ReportProgress(100, strings.NOTHING_TO_PROGRAM);
           downloadFile = false;
@@ -289,8 +290,8 @@ namespace MelleRen
           _serialPort.DtrEnable = false;
           Thread.Sleep(10);
           _serialPort.RtsEnable = false;
-          var num2 = 50;
-          while (num2-- > 0)
+          var pulses = 50;
+          while (pulses-- > 0)
           {
             _serialPort.Write("p");
             Thread.Sleep(10);
@@ -316,7 +317,7 @@ namespace MelleRen
         {
           if (ComPort.Contains("WTNetwork"))
           {
-            wtNetLoader.DownloadFile_viaCAN(ref _bgW_Flashing, File, num1, canID, wtProgID, downloadMode);
+            wtNetLoader.DownloadFile_viaCAN(ref _bgW_Flashing, File, lineCount, canID, wtProgID, downloadMode);
             wtNetLoader = null;
             downloadFile = false;
           }
@@ -338,7 +339,6 @@ namespace MelleRen
               _serialPort.DiscardInBuffer();
               Thread.Sleep(300);
               _serialPort.Write(Buffer, 0, 1);
-              Buffer[0] = 0;
               Buffer[0] = Convert.ToByte(_serialPort.ReadByte());
             }
             catch
@@ -367,8 +367,8 @@ namespace MelleRen
                 try
                 {
                   Buffer[0] = Convert.ToByte(_serialPort.ReadByte());
-                  // 80 is 'P'. The board sends it at the new rate to confirm it is ready.
-                  if (Buffer[0] == 80)
+                  // The board sends 'P' at the new rate to confirm it is ready.
+                  if (Buffer[0] == 'P')
                     downloadFile = true;
                 }
                 catch
@@ -377,7 +377,7 @@ namespace MelleRen
               }
 
               if (downloadFile)
-                DownloadFile(num1);
+                DownloadFile(lineCount);
               else
                 _bgW_Flashing.ReportProgress(100, strings.BOOTLOADER_FLASH_ERROR5);
             }
@@ -393,46 +393,46 @@ namespace MelleRen
 
     private bool DownloadFile(double lineNumberTOTAL)
     {
-      double num1;
-      double num2 = 0;
-      var num3 = 0;
-      var num4 = 0;
+      double percent;
+      double records = 0;
+      var answer = 0;
+      var linesSent = 0;
       _serialPort.DiscardOutBuffer();
       _serialPort.DiscardInBuffer();
       Thread.Sleep(300);
       using (var streamReader = System.IO.File.OpenText(File))
       {
         _bgW_Flashing.ReportProgress(0, strings.MEMORY_PROGRAMMING);
-        var str1 = "";
+        var line = "";
         _serialPort.ReadTimeout = 10000;
-        while ((str1 = streamReader.ReadLine()) != null)
+        while ((line = streamReader.ReadLine()) != null)
         {
           // The same filters as the counting pass in FlashFile, so the progress total matches the
           // lines sent.
-          if (!str1.StartsWith("S3") ||
-              !FindExactlyThisString(str1.Substring(4, 2), validExternalPrefix) || downloadMode.externalFlash)
+          if (!line.StartsWith("S3") ||
+              !FindExactlyThisString(line.Substring(4, 2), validExternalPrefix) || downloadMode.externalFlash)
           {
-            if (!str1.StartsWith("S3") || str1.Substring(4, 2) != "FF" || downloadMode.internalFlash)
+            if (!line.StartsWith("S3") || line.Substring(4, 2) != "FF" || downloadMode.internalFlash)
             {
               // S5 and S6 count records and lines of three characters or fewer are never sent.
-              if (str1.Length <= 3 || str1.Substring(0, 2) == "S5" || str1.Substring(0, 2) == "S6")
+              if (line.Length <= 3 || line.Substring(0, 2) == "S5" || line.Substring(0, 2) == "S6")
                 continue;
               _serialPort.DiscardInBuffer();
-              _serialPort.Write(str1);
-              if (str1[0] == 'S')
-                ++num2;
-              ++num4;
-              num1 = num2 / lineNumberTOTAL * 100.0;
+              _serialPort.Write(line);
+              if (line[0] == 'S')
+                ++records;
+              ++linesSent;
+              percent = records / lineNumberTOTAL * 100.0;
               // Capped at 99, so 100 is reported only with the final result message.
-              if (num1 >= 100.0)
-                num1 = 99.0;
-              // 19 and 17 are XOFF and XON; 85 ('U') also acknowledges a line. After XOFF, reading
-              // waits for XON.
+              if (percent >= 100.0)
+                percent = 99.0;
+              // 19 and 17 are XOFF and XON; 'U' also acknowledges a line. After XOFF, reading waits
+              // for XON.
               do
               {
                 try
                 {
-                  num3 = _serialPort.ReadByte();
+                  answer = _serialPort.ReadByte();
                 }
                 catch
                 {
@@ -441,8 +441,8 @@ namespace MelleRen
                   if (downloadMode.retryCounter > 0)
                   {
                     --downloadMode.retryCounter;
-                    num3 = 0;
-                    _bgW_Flashing.ReportProgress(Convert.ToInt32(num1),
+                    answer = 0;
+                    _bgW_Flashing.ReportProgress(Convert.ToInt32(percent),
                       strings.MEMORY_PROGRAMMING + " - R" +
                       Convert.ToString(downloadMode.retryCounter));
                     Thread.Sleep(1500);
@@ -450,29 +450,29 @@ namespace MelleRen
                   }
 
                   _bgW_Flashing.ReportProgress(100, strings.BOOTLOADER_FLASH_ERROR7);
-                  num3 = 0;
+                  answer = 0;
                   return false;
                 }
 
-                if (num3 == 19)
+                if (answer == 19)
                 {
                   do
                   {
                     try
                     {
-                      num3 = _serialPort.ReadByte();
+                      answer = _serialPort.ReadByte();
                     }
                     catch
                     {
                       _bgW_Flashing.ReportProgress(100, strings.BOOTLOADER_FLASH_ERROR6);
-                      num3 = 0;
+                      answer = 0;
                       return false;
                     }
-                  } while (num3 != 17);
+                  } while (answer != 17);
                 }
-              } while (num3 != 17 && num3 != 85);
+              } while (answer != 17 && answer != 'U');
 
-              _bgW_Flashing.ReportProgress(Convert.ToInt32(num1), strings.MEMORY_PROGRAMMING);
+              _bgW_Flashing.ReportProgress(Convert.ToInt32(percent), strings.MEMORY_PROGRAMMING);
             }
           }
         }
@@ -482,25 +482,25 @@ namespace MelleRen
       // and its checksum.
       _serialPort.Write("XXXX");
       _serialPort.DiscardInBuffer();
-      var str2 = "";
+      var linesProgrammed = "";
       _serialPort.ReadTimeout = 3000;
       try
       {
-        str2 = _serialPort.ReadLine();
+        linesProgrammed = _serialPort.ReadLine();
       }
       catch
       {
-        str2 = "-1";
+        linesProgrammed = "-1";
       }
 
-      var str3 = "";
+      var checkReply = "";
       try
       {
-        str3 = _serialPort.ReadLine();
+        checkReply = _serialPort.ReadLine();
       }
       catch
       {
-        str3 = "-1";
+        checkReply = "-1";
       }
 
       if (downloadMode.ResetCPU)
@@ -518,22 +518,22 @@ namespace MelleRen
 
       // A "-1" from a timeout never equals a positive count. Non-numeric text makes Convert throw
       // here.
-      if (Convert.ToInt32(str2) != num4)
+      if (Convert.ToInt32(linesProgrammed) != linesSent)
       {
         _bgW_Flashing.ReportProgress(100,
-          strings.ONLY + " " + str2 + strings.LINES_OF + Convert.ToString(num4) + " " +
+          strings.ONLY + " " + linesProgrammed + strings.LINES_OF + Convert.ToString(linesSent) + " " +
           strings.PROGRAMMED);
         return false;
       }
 
       if (downloadMode.validateFlash)
       {
-        var num5 = Convert.ToInt32(str3);
-        var num6 = ExpectedCheck(File);
-        if (num6 != num5)
+        var reportedCheck = Convert.ToInt32(checkReply);
+        var expectedCheck = ExpectedCheck(File);
+        if (expectedCheck != reportedCheck)
         {
           _bgW_Flashing.ReportProgress(100,
-            strings.APPLICATION_FLASH_ERROR1 + str3 + " - " + Convert.ToString(num6));
+            strings.APPLICATION_FLASH_ERROR1 + checkReply + " - " + Convert.ToString(expectedCheck));
           return false;
         }
       }
@@ -547,37 +547,37 @@ namespace MelleRen
     /// </summary>
     internal static int ExpectedCheck(string File)
     {
-      var num6 = 0;
+      var check = 0;
       // A CRC-16 Kermit of the file is compared only when the name before '~' contains "-cK".
-      // Otherwise num6 stays 0 and the board must report 0.
+      // Otherwise check stays 0 and the board must report 0.
       if (Path.GetFileNameWithoutExtension(File).Split('~')[0].Contains("-cK"))
       {
         var crc16 = new Crc16(Crc16Mode.CcittKermit);
-        ulong num7 = 0;
-        ulong num8 = 0;
+        ulong start = 0;
+        ulong end = 0;
         if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "XT1")
         {
-          num7 = 268433408U;
-          num8 = 4294967295U;
+          start = 0x0FFFF800;
+          end = 0xFFFFFFFF;
         }
 
         if (Path.GetFileNameWithoutExtension(File).Substring(0, 3) == "RX1")
         {
-          num7 = 268402688U;
-          num8 = 4294934528U;
+          start = 0x0FFF8000;
+          end = 0xFFFF8000;
         }
 
-        num6 = crc16.ComputeChecksumFromFile_16Kermit(File, num7, num8);
+        check = crc16.ComputeChecksumFromFile_16Kermit(File, start, end);
       }
 
-      return num6;
+      return check;
     }
 
     internal static bool FindExactlyThisString(string strToFind, string[] searchHere)
     {
-      foreach (var strB in searchHere)
+      foreach (var entry in searchHere)
       {
-        if (strB == strToFind)
+        if (entry == strToFind)
           return true;
       }
 
