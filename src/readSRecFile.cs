@@ -21,16 +21,16 @@ namespace MelleRen
     {
       // The count byte covers the address, the data and the checksum. The loop stops at 2*count+2,
       // so the checksum pair is left out.
-      var num = Convert.ToInt16(inputline.Substring(2, 2), 16);
+      var count = Convert.ToInt16(inputline.Substring(2, 2), 16);
       // Bytes past the end of the image are left out.
-      for (var index = address_size + 4U; index < 2 * num + 2 && pos < (ulong) memory.Length; index += 2U)
+      for (var index = address_size + 4U; index < 2 * count + 2 && pos < (ulong) memory.Length; index += 2U)
       {
-        var num2 = Convert.ToUInt32(inputline.Substring((int) index, 2), 16);
-        memory[pos] = (byte) (num2 & byte.MaxValue);
+        var value = Convert.ToUInt32(inputline.Substring((int) index, 2), 16);
+        memory[pos] = (byte) (value & byte.MaxValue);
         ++pos;
       }
 
-      return (ulong) num;
+      return (ulong) count;
     }
 
     /// <summary>
@@ -39,8 +39,8 @@ namespace MelleRen
     /// </summary>
     public byte[] readfile(ulong startAddress, ulong Size, bool stopOnSizeReached = false)
     {
-      var startIndex = startAddress;
-      ulong num2 = 0;
+      ulong dataLength = 0;
+      ulong address = 0;
       var showLowerAddressWarning = true;
       lowest_address = 0UL;
       highest_address = 0UL;
@@ -50,46 +50,43 @@ namespace MelleRen
         memory[index] = byte.MaxValue;
       using (var streamReader = System.IO.File.OpenText(File))
       {
-        string str;
-        while ((str = streamReader.ReadLine()) != null)
+        string line;
+        while ((line = streamReader.ReadLine()) != null)
         {
-          if (str.StartsWith("S"))
+          if (line.StartsWith("S"))
           {
-            startIndex = 0;
-            switch (str.Substring(1, 1))
+            dataLength = 0;
+            switch (line.Substring(1, 1))
             {
               case "1":
-                var address_size1 = 4U;
-                num2 = Convert.ToUInt64(str.Substring(4, 4), 16);
-                if (num2 >= startAddress && num2 < startAddress + Size)
-                  startIndex = convert_line(1U, str, num2 - startAddress, address_size1) - 3UL;
+                address = Convert.ToUInt64(line.Substring(4, 4), 16);
+                if (address >= startAddress && address < startAddress + Size)
+                  dataLength = convert_line(1U, line, address - startAddress, 4U) - 3UL;
                 break;
               case "2":
-                var address_size2 = 6U;
-                num2 = Convert.ToUInt64(str.Substring(4, 6), 16);
-                if (num2 >= startAddress && num2 < startAddress + Size)
-                  startIndex = convert_line(2U, str, num2 - startAddress, address_size2) - 4UL;
+                address = Convert.ToUInt64(line.Substring(4, 6), 16);
+                if (address >= startAddress && address < startAddress + Size)
+                  dataLength = convert_line(2U, line, address - startAddress, 6U) - 4UL;
                 break;
               case "3":
-                var address_size3 = 8U;
-                num2 = Convert.ToUInt64(str.Substring(4, 8), 16);
-                if (num2 >= startAddress && num2 < startAddress + Size)
-                  startIndex = convert_line(4U, str, num2 - startAddress, address_size3) - 5UL;
+                address = Convert.ToUInt64(line.Substring(4, 8), 16);
+                if (address >= startAddress && address < startAddress + Size)
+                  dataLength = convert_line(4U, line, address - startAddress, 8U) - 5UL;
                 break;
             }
 
             // Set from the first record that lands in the window. An address of 0 is never
             // recorded, so a file starting at 0 leaves lowest_address at 0.
-            if (num2 > 0UL && lowest_address == 0UL && startIndex > 0UL)
-              lowest_address = num2;
-            if (num2 + startIndex > highest_address && startIndex > 0UL)
+            if (address > 0UL && lowest_address == 0UL && dataLength > 0UL)
+              lowest_address = address;
+            if (address + dataLength > highest_address && dataLength > 0UL)
             {
-              highest_address = num2 + startIndex - 1UL;
+              highest_address = address + dataLength - 1UL;
               dataFound = true;
             }
 
             // Records are expected in rising address order. The warning is shown once per read.
-            if (num2 + startIndex < highest_address && startIndex > 0UL)
+            if (address + dataLength < highest_address && dataLength > 0UL)
             {
               if (showLowerAddressWarning)
               {
@@ -99,7 +96,7 @@ namespace MelleRen
               }
             }
 
-            if (num2 >= startAddress + Size && stopOnSizeReached)
+            if (address >= startAddress + Size && stopOnSizeReached)
               break;
           }
         }
