@@ -20,21 +20,19 @@ namespace MelleRen
         ushort[] table = new ushort[256];
 
         /// <summary>
-        /// Computes a Kermit CRC-16 over S3 record data whose record address lies in [start, ende).
+        /// Computes a Kermit CRC-16 over S3 record data whose record address lies in [start, end).
         /// Gaps between records are filled with 0xFF, and other record types are ignored.
         /// </summary>
-        public ushort ComputeChecksumFromFile_16Kermit(string FileName, ulong start, ulong ende)
+        public ushort ComputeChecksumFromFile_16Kermit(string FileName, ulong start, ulong end)
         {
 
             ushort crc = 0;
-            List<byte> tablelist = new List<byte>();
+            List<byte> data = new List<byte>();
 
             int ByteCount=0;
             int i;
             ulong Address = 0;
             ulong NextAddress = 0;
-            ulong StartRange = start;
-            ulong EndRange = ende;
 
             using (StreamReader sr = File.OpenText(FileName))
             {
@@ -52,11 +50,11 @@ namespace MelleRen
                         ByteCount = (byte)(uint.Parse(input.Substring(2, 2), System.Globalization.NumberStyles.AllowHexSpecifier))-5;
                         Address = ulong.Parse(input.Substring(4, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
 
-                        if(Address >= StartRange)
+                        if(Address >= start)
                         {
                             // Reading stops at the first record whose address reaches the end, so
                             // later records are never read even if their address is lower.
-                            if(Address >= EndRange)
+                            if(Address >= end)
                             {
                                 break;
                             }
@@ -66,7 +64,7 @@ namespace MelleRen
                             {
                                 while(NextAddress++ < Address)
                                 {
-                                    tablelist.Add(0xFF);
+                                    data.Add(0xFF);
                                 }
                                 
                             }
@@ -75,9 +73,9 @@ namespace MelleRen
                             {
                                 // Data bytes start at character 12, after "S3", the 2-character
                                 // count and the 8-character address.
-                                tablelist.Add((byte)uint.Parse(input.Substring(12 + (i * 2), 2), System.Globalization.NumberStyles.AllowHexSpecifier));
+                                data.Add((byte)uint.Parse(input.Substring(12 + (i * 2), 2), System.Globalization.NumberStyles.AllowHexSpecifier));
                             }
-                            // Bytes in a record that runs past EndRange are still included; the
+                            // Bytes in a record that runs past end are still included; the
                             // range is only checked at record starts.
                             NextAddress = Address + (ulong)ByteCount;
                         }
@@ -87,16 +85,15 @@ namespace MelleRen
                 {
                     while (NextAddress++ < Address)
                     {
-                        tablelist.Add(0xFF);
-                        if (NextAddress >= EndRange)
+                        data.Add(0xFF);
+                        if (NextAddress >= end)
                         {
                             break;
                         }
                     }
 
                 }
-                byte[] tableOne = tablelist.ToArray();
-                crc = ComputeChecksum(tableOne);
+                crc = ComputeChecksum(data.ToArray());
             }
 
             return crc;
