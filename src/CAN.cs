@@ -44,20 +44,20 @@ namespace MelleRen
             // The channel handle comes from the last character of the CANPort setting: a digit d
             // gives handle d + 80, so "PCAN_USB1" maps to PCAN_USBBUS1 (0x51). A non-digit last
             // character gives a handle outside that range.
-            return (TPCANHandle)(((int)(Properties.Settings.Default.CANPort[Properties.Settings.Default.CANPort.Length - 1])) - '0' + 80);
+            return (TPCANHandle)(Properties.Settings.Default.CANPort[Properties.Settings.Default.CANPort.Length - 1] - '0' + 80);
 
 
         }
 
         public void InitCan(string speed)
         {
-            StringBuilder strBuffer1;
+            StringBuilder hardwareName;
 
-            strBuffer1 = new StringBuilder(256); //256
+            hardwareName = new StringBuilder(256);
 
             // The handle is read again from the setting on every call, so a changed CANPort
             // setting takes effect on the next re-initialisation.
-            m_PcanHandle = getCanHandle(); ;
+            m_PcanHandle = getCanHandle();
 
             // Only "125K" and "500K" are recognised; any other string, including null, falls back
             // to 250 kbit/s.
@@ -100,12 +100,12 @@ namespace MelleRen
                 dllFound = false;
                 return;
             }
-           TPCANStatus result = PCANBasic.GetValue(m_PcanHandle, TPCANParameter.PCAN_HARDWARE_NAME, strBuffer1, 256);
+           TPCANStatus result = PCANBasic.GetValue(m_PcanHandle, TPCANParameter.PCAN_HARDWARE_NAME, hardwareName, 256);
 
             if (result == TPCANStatus.PCAN_ERROR_OK)
             {
 
-                canPortName = strBuffer1.ToString();
+                canPortName = hardwareName.ToString();
 
             }
 
@@ -124,7 +124,7 @@ namespace MelleRen
 
         public void ResetCan()
         {
-            TPCANStatus result1 = PCANBasic.Reset(m_PcanHandle);
+            PCANBasic.Reset(m_PcanHandle);
         }
 
         public void UInitCan()
