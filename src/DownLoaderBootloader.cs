@@ -113,7 +113,6 @@ namespace MelleRen
                         }
                     }
                     catch { }
-                    ;
                 }
 
                 if (n == 0)
@@ -449,7 +448,6 @@ namespace MelleRen
                     }
                 }
                 catch { }
-                ;
             }
 
             if (n == 0)
@@ -744,7 +742,7 @@ namespace MelleRen
                                 break;
                             }
                             // The code flash (0xFFE00000) starts 23110400 (0x160A300) bytes after the window.
-                            ulCurStart = (UInt64)23110400;
+                            ulCurStart = 23110400;
                         }
                         else
                         {
@@ -771,7 +769,7 @@ namespace MelleRen
                         Thread.Sleep(1);
                         if (ulCurStart == 0x400)
                         {
-                            ulCurStart = (UInt64)23110400;
+                            ulCurStart = 23110400;
                         }
                     }
 
