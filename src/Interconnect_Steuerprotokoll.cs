@@ -107,7 +107,7 @@ namespace MelleRen
             {
                 case Interconnect_Steuerprotokoll_REQUEST_TYPE.ENTER_FS_MODE:
                 case Interconnect_Steuerprotokoll_REQUEST_TYPE.RELEASE_FS_MODE:
-                    befehlsgruppe = (byte)0x02;
+                    befehlsgruppe = 0x02;
                     befehl = (byte)mode;
                     type = Interconnect_Steuerprotokoll_CRC_TYPE.NONE;
 
@@ -118,7 +118,7 @@ namespace MelleRen
                     daten = new byte[100];
                     break;
                 case Interconnect_Steuerprotokoll_REQUEST_TYPE.DELETE_FILE:
-                    befehlsgruppe = (byte)0x02;
+                    befehlsgruppe = 0x02;
                     befehl = (byte)mode;
                     type = Interconnect_Steuerprotokoll_CRC_TYPE.NONE;
                     daten = System.Text.Encoding.ASCII.GetBytes(f);
@@ -126,14 +126,14 @@ namespace MelleRen
                     len = daten.Length + 4;
                     break;
                 case Interconnect_Steuerprotokoll_REQUEST_TYPE.WRITE_FILE:
-                    befehlsgruppe = (byte)0x02;
+                    befehlsgruppe = 0x02;
                     befehl = (byte)mode;
                     type = Interconnect_Steuerprotokoll_CRC_TYPE.NONE;
                     // No length or data is set here; DownloadCommand works out both per block from
                     // the file contents.
                     break;
                 case Interconnect_Steuerprotokoll_REQUEST_TYPE.WRITE_FILE_START:
-                    befehlsgruppe = (byte)0x02;
+                    befehlsgruppe = 0x02;
                     befehl = (byte)mode;
                     type = Interconnect_Steuerprotokoll_CRC_TYPE.NONE;
                     // Only the file name goes to the device, never the local directory. Length
@@ -252,11 +252,9 @@ namespace MelleRen
                         filesize >>= 8;
                         port.Write(new byte[] { Convert.ToByte(filesize & 0xFF) }, 0, 1);
 
-                        Interconnect_Steuerprotokoll_CRC_TYPE test = Interconnect_Steuerprotokoll_CRC_TYPE.BYTESUM8;
-
                         // Announces a BYTESUM8 checksum type, then the name length including its
                         // terminating zero.
-                        sendbytes = new byte[] { (byte)test, (byte)(daten.Length + 1) };
+                        sendbytes = new byte[] { (byte)Interconnect_Steuerprotokoll_CRC_TYPE.BYTESUM8, (byte)(daten.Length + 1) };
                         port.Write(sendbytes, 0, sendbytes.Length);
 
                         port.Write(this.daten, 0, daten.Length);
