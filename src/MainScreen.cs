@@ -24,7 +24,7 @@ namespace MelleRen
 	public class MainScreen : Form
 	{
 		#region Attribute
-		private static Interconnect ic = new Interconnect();
+		private static Interconnect interconnect = new Interconnect();
 		private static DownLoader _DownLoader;
 
 		private static DownloadFileInfoClass _DownLoadMode;
@@ -37,7 +37,7 @@ namespace MelleRen
 		private static BackgroundWorker bgW_Flashing;
 		private List<byte> canIdsFound = new List<byte>();
 		private ImageList HistoryImageList = new ImageList();
-		private static int btnProgrammingStatusOld = 0;
+		private static int portCountOld = 0;
 		private static Form frmChildFormStart = new frmInfoscreen();
 		private static string oldListSelection = "";
 		private static bool autoProgram = false;
@@ -64,9 +64,9 @@ namespace MelleRen
 			_timer100m.Tick += new EventHandler(timer1_Tick);
 			_timer100m.Start();
 			tBx_retry.Text = Convert.ToString(Properties.Settings.Default.Retry);
-			FormClosing += new FormClosingEventHandler(Form1_FormClosing);
-			LocationChanged += new EventHandler(Form1_LocationChanged);
-			Resize += new EventHandler(Form1_Resize);
+			FormClosing += new FormClosingEventHandler(MainScreen_FormClosing);
+			LocationChanged += new EventHandler(MainScreen_LocationChanged);
+			Resize += new EventHandler(MainScreen_Resize);
 			StartPosition = FormStartPosition.Manual;
 			Location = Properties.Settings.Default.Location;
 			WindowState = Properties.Settings.Default.State;
@@ -114,7 +114,7 @@ namespace MelleRen
 			autoProgram = true;
 		}
 
-		private void Form1_LocationChanged(object sender, EventArgs e)
+		private void MainScreen_LocationChanged(object sender, EventArgs e)
 		{
 			if (WindowState == FormWindowState.Normal)
 			{
@@ -122,7 +122,7 @@ namespace MelleRen
 			}
 		}
 
-		private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+		private void MainScreen_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			Properties.Settings.Default.Save();
 		}
@@ -191,7 +191,7 @@ namespace MelleRen
 					{
 						btn_FlashCPU.Enabled = (toolStripMenuItem4.Enabled = _DownLoader.SendP(!IsInterconnectFileActiveNow()));
 					}
-					if (btnProgrammingStatusOld != SerialPort.GetPortNames().Count())
+					if (portCountOld != SerialPort.GetPortNames().Count())
 					{
 						updateComPorts();
 						btn_FlashCPU.Enabled = (toolStripMenuItem4.Enabled = _DownLoader.SendP(!IsInterconnectFileActiveNow()));
@@ -204,7 +204,7 @@ namespace MelleRen
 							StatusText.Text = strings.COM_PORT_OK;
 						}
 					}
-					btnProgrammingStatusOld = SerialPort.GetPortNames().Count();
+					portCountOld = SerialPort.GetPortNames().Count();
 					if (autoProgram)
 					{
 						ProgFile(autoProgramDelete);
@@ -410,12 +410,12 @@ namespace MelleRen
 			Application.DoEvents();
 		}
 
-		private void Form1_Load(object sender, EventArgs e)
+		private void MainScreen_Load(object sender, EventArgs e)
 		{
 			UpdateFileHistory();
 		}
 
-		private void Form1_Resize(object sender, EventArgs e)
+		private void MainScreen_Resize(object sender, EventArgs e)
 		{
 			_ = (Control)sender;
 			int height = SeitlicherSplitContainer.Size.Height;
@@ -508,7 +508,7 @@ namespace MelleRen
 			}
 		}
 
-		private void toolStripButton2_Click(object sender, EventArgs e)
+		private void btn_FlashCPU_Click(object sender, EventArgs e)
 		{
 			ProgFile();
 		}
@@ -842,7 +842,7 @@ namespace MelleRen
 		{
 		}
 
-		private void textBox1_TextChanged(object sender, EventArgs e)
+		private void tBx_retry_TextChanged(object sender, EventArgs e)
 		{
 			int retry;
 			try
@@ -900,16 +900,16 @@ namespace MelleRen
 				FunctionDuringProgramming(state: false);
 				using (bgW_Flashing = new BackgroundWorker())
 				{
-					ic.SetBackgroundWorker(bgW_Flashing);
+					interconnect.SetBackgroundWorker(bgW_Flashing);
 					bgW_Flashing.WorkerReportsProgress = true;
 					bgW_Flashing.WorkerSupportsCancellation = true;
 					if (deleteFile)
 					{
-						bgW_Flashing.DoWork += ic.DeleteFile;
+						bgW_Flashing.DoWork += interconnect.DeleteFile;
 					}
 					else
 					{
-						bgW_Flashing.DoWork += ic.FlashFile;
+						bgW_Flashing.DoWork += interconnect.FlashFile;
 					}
 					bgW_Flashing.ProgressChanged += bgW_Flashing_ProgressChanged;
 					bgW_Flashing.RunWorkerCompleted += bgW_Flashing_RunWorkerCompleted;
@@ -1828,7 +1828,7 @@ namespace MelleRen
 			resources.ApplyResources(btn_FlashCPU, "btn_FlashCPU");
 			btn_FlashCPU.Name = "btn_FlashCPU";
 			btn_FlashCPU.TextDirection = ToolStripTextDirection.Horizontal;
-			btn_FlashCPU.Click += new EventHandler(toolStripButton2_Click);
+			btn_FlashCPU.Click += new EventHandler(btn_FlashCPU_Click);
 			// toolStripSeparator3
 			toolStripSeparator3.Name = "toolStripSeparator3";
 			resources.ApplyResources(toolStripSeparator3, "toolStripSeparator3");
@@ -1955,7 +1955,7 @@ namespace MelleRen
 			// tBx_retry
 			resources.ApplyResources(tBx_retry, "tBx_retry");
 			tBx_retry.Name = "tBx_retry";
-			tBx_retry.TextChanged += new EventHandler(textBox1_TextChanged);
+			tBx_retry.TextChanged += new EventHandler(tBx_retry_TextChanged);
 			// label4
 			resources.ApplyResources(label4, "label4");
 			label4.Name = "label4";
@@ -2143,8 +2143,8 @@ namespace MelleRen
 			Controls.Add(MenuBar);
 			MainMenuStrip = MenuBar;
 			Name = "MainScreen";
-			Load += new EventHandler(Form1_Load);
-			Resize += new EventHandler(Form1_Resize);
+			Load += new EventHandler(MainScreen_Load);
+			Resize += new EventHandler(MainScreen_Resize);
 			BigSplitContainer.Panel1.ResumeLayout(false);
 			BigSplitContainer.Panel1.PerformLayout();
 			BigSplitContainer.Panel2.ResumeLayout(false);
