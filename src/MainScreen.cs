@@ -74,13 +74,13 @@ namespace MelleRen
 			{
 				Size = Properties.Settings.Default.Size;
 			}
-			foreach (string item in DownLoader.strBaudrates)
+			foreach (string baudrate in DownLoader.strBaudrates)
 			{
-				combo_Speed.Items.Add(item);
+				combo_Speed.Items.Add(baudrate);
 			}
-			foreach (string item2 in DownLoader.strBaudratesCAN)
+			foreach (string canSpeed in DownLoader.strBaudratesCAN)
 			{
-				combo_canSpeed.Items.Add(item2);
+				combo_canSpeed.Items.Add(canSpeed);
 			}
 			combo_canSpeed.SelectedItem = "250K";
 			combo_Speed.SelectedItem = Properties.Settings.Default.Baudrate;
@@ -241,8 +241,7 @@ namespace MelleRen
 			openFileDialog.Multiselect = true;
 			if (openFileDialog.ShowDialog() == DialogResult.OK)
 			{
-				string[] fileNames = openFileDialog.FileNames;
-				foreach (string fileName in fileNames)
+				foreach (string fileName in openFileDialog.FileNames)
 				{
 					AddFile(fileName);
 				}
@@ -330,8 +329,8 @@ namespace MelleRen
 
 		public bool IsInterconnectFileActiveNow()
 		{
-			string text = Properties.Settings.Default.LastFile;
-			if (Path.GetExtension(text) == ".ldr" || Path.GetExtension(text) == ".param" || Path.GetExtension(text) == ".id")
+			string lastFile = Properties.Settings.Default.LastFile;
+			if (Path.GetExtension(lastFile) == ".ldr" || Path.GetExtension(lastFile) == ".param" || Path.GetExtension(lastFile) == ".id")
 			{
 				return true;
 			}
@@ -374,15 +373,15 @@ namespace MelleRen
 				{
 					if (IsValidFileType(Properties.Settings.Default.MotFileHistory[i]))
 					{
-						string text = Path.GetDirectoryName(Properties.Settings.Default.MotFileHistory[i]);
-						if (text.Count() == 3 && text[2] == '\\')
+						string folder = Path.GetDirectoryName(Properties.Settings.Default.MotFileHistory[i]);
+						if (folder.Count() == 3 && folder[2] == '\\')
 						{
-							text = text.Substring(0, 2);
+							folder = folder.Substring(0, 2);
 						}
-						ListViewItem value = new ListViewItem(new string[2]
+						ListViewItem item = new ListViewItem(new string[2]
 						{
 						Path.GetFileName(Properties.Settings.Default.MotFileHistory[i]),
-						text
+						folder
 						}, HistoryImageList.Images.Count);
 						if (Directory.Exists(Properties.Settings.Default.MotFileHistory[i]))
 						{
@@ -396,7 +395,7 @@ namespace MelleRen
 						{
 							HistoryImageList.Images.Add(Properties.Resources.Error);
 						}
-						listView1.Items.Add(value);
+						listView1.Items.Add(item);
 					}
 				}
 				catch
@@ -417,7 +416,6 @@ namespace MelleRen
 
 		private void MainScreen_Resize(object sender, EventArgs e)
 		{
-			_ = (Control)sender;
 			int height = SeitlicherSplitContainer.Size.Height;
 			try
 			{
@@ -439,18 +437,18 @@ namespace MelleRen
 			if (listView1.SelectedIndices.Count > 0)
 			{
 				ListViewItem listViewItem = listView1.SelectedItems[0];
-				string text = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
-				bool flag = true;
+				string path = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
+				bool exists = true;
 				FileAttributes fileAttributes = (FileAttributes)0;
 				try
 				{
-					fileAttributes = File.GetAttributes(text);
+					fileAttributes = File.GetAttributes(path);
 				}
 				catch
 				{
-					flag = false;
+					exists = false;
 				}
-				if (!flag)
+				if (!exists)
 				{
 					int imageIndex = listViewItem.ImageIndex;
 					listView1.SmallImageList.Images[imageIndex] = Properties.Resources.Error;
@@ -458,7 +456,7 @@ namespace MelleRen
 					{
 						try
 						{
-							Properties.Settings.Default.MotFileHistory.Remove(text);
+							Properties.Settings.Default.MotFileHistory.Remove(path);
 							Properties.Settings.Default.Save();
 						}
 						catch
@@ -470,21 +468,20 @@ namespace MelleRen
 					{
 						listViewItem.Selected = true;
 						listView1.Select();
-						if (oldListSelection != text)
+						if (oldListSelection != path)
 						{
-							showFile(text, updateSettings: true);
-							oldListSelection = text;
+							showFile(path, updateSettings: true);
+							oldListSelection = path;
 						}
 						else
 						{
-							showFile(text, updateSettings: false);
+							showFile(path, updateSettings: false);
 						}
 					}
 				}
 				else
 				{
 					int imageIndex2 = listViewItem.ImageIndex;
-					_ = listView1.SmallImageList.Images[imageIndex2];
 					if ((fileAttributes & FileAttributes.Directory) == FileAttributes.Directory)
 					{
 						listView1.SmallImageList.Images[imageIndex2] = Properties.Resources.Folder_Open_16;
@@ -495,14 +492,14 @@ namespace MelleRen
 					}
 					listViewItem.Selected = true;
 					listView1.Select();
-					if (oldListSelection != text)
+					if (oldListSelection != path)
 					{
-						showFile(text, updateSettings: true);
-						oldListSelection = text;
+						showFile(path, updateSettings: true);
+						oldListSelection = path;
 					}
 					else
 					{
-						showFile(text, updateSettings: false);
+						showFile(path, updateSettings: false);
 					}
 				}
 			}
@@ -521,10 +518,10 @@ namespace MelleRen
 		private void menuItem1_ClickDelete(object sender, EventArgs e)
 		{
 			ListViewItem listViewItem = listView1.SelectedItems[0];
-			string text = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
+			string path = listViewItem.SubItems[1].Text + Path.DirectorySeparatorChar + listViewItem.SubItems[0].Text;
 			try
 			{
-				Properties.Settings.Default.MotFileHistory.Remove(text);
+				Properties.Settings.Default.MotFileHistory.Remove(path);
 				Properties.Settings.Default.Save();
 				if (Properties.Settings.Default.MotFileHistory.Count >= 1)
 				{
@@ -597,8 +594,7 @@ namespace MelleRen
 
 		private void infoToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			frmInfoscreen frmInfoscreen = new frmInfoscreen();
-			frmInfoscreen.ShowDialog();
+			new frmInfoscreen().ShowDialog();
 		}
 
 		private void SeitlicherSplitContainer_SizeChanged(object sender, EventArgs e)
@@ -617,12 +613,12 @@ namespace MelleRen
 					FileAttributes attr = File.GetAttributes(motFile);
 					if (Path.GetExtension(motFile) == ".mot")
 					{
-						string text;
+						string content;
 						using (StreamReader streamReader = new StreamReader(motFile))
 						{
-							text = streamReader.ReadToEnd();
+							content = streamReader.ReadToEnd();
 						}
-						richTextBox1.Text = text;
+						richTextBox1.Text = content;
 						ShowToolStripButtons(show: true, Path.GetFileNameWithoutExtension(motFile));
 						Properties.Settings.Default.LastFile = motFile;
 						Properties.Settings.Default.Save();
@@ -680,16 +676,16 @@ namespace MelleRen
 			using (StreamReader streamReader = File.OpenText(lastFile))
 			{
 				streamReader.ReadLine();
-				string text = streamReader.ReadLine();
-				for (int i = 0; i < text.Length; i += 2)
+				string secondLine = streamReader.ReadLine();
+				for (int i = 0; i < secondLine.Length; i += 2)
 				{
 					try
 					{
-						if (text.Substring(i + 4, 6) == "575457")
+						if (secondLine.Substring(i + 4, 6) == "575457")
 						{
-							if ((Convert.ToInt32(text.Substring(i + 2, 2), 16) & 0x01) == 1)
+							if ((Convert.ToInt32(secondLine.Substring(i + 2, 2), 16) & 0x01) == 1)
 							{
-								tbx_CANID.Text = "0x" + text.Substring(i, 2);
+								tbx_CANID.Text = "0x" + secondLine.Substring(i, 2);
 							}
 							break;
 						}
@@ -767,18 +763,17 @@ namespace MelleRen
 
 		private void updateComPorts()
 		{
-			string text = Properties.Settings.Default.ComPort;
+			string comPort = Properties.Settings.Default.ComPort;
 			string[] portNames = SerialPort.GetPortNames();
 			ComPortBox.Items.Clear();
 			ComPortBox.Items.Add("");
-			string[] array = portNames;
-			foreach (string value in array)
+			foreach (string portName in portNames)
 			{
-				ComPortBox.Items.Add(value);
+				ComPortBox.Items.Add(portName);
 			}
-			if (ComPortBox.Items.Contains("COM" + text))
+			if (ComPortBox.Items.Contains("COM" + comPort))
 			{
-				ComPortBox.Text = "COM" + text;
+				ComPortBox.Text = "COM" + comPort;
 			}
 			else
 			{
@@ -816,21 +811,21 @@ namespace MelleRen
 
 		private void ComPortBox_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			string text;
+			string port;
 			try
 			{
-				text = ComPortBox.Text.Substring(3);
-				Properties.Settings.Default.ComPort = text;
+				port = ComPortBox.Text.Substring(3);
+				Properties.Settings.Default.ComPort = port;
 				Properties.Settings.Default.Save();
-				combo_Speed.Enabled = !text.Contains("WTNetwork");
-				combo_canSpeed.Enabled = text.Contains("WTNetwork");
-				combo_usbCANPort.Enabled = text.Contains("WTNetwork");
+				combo_Speed.Enabled = !port.Contains("WTNetwork");
+				combo_canSpeed.Enabled = port.Contains("WTNetwork");
+				combo_usbCANPort.Enabled = port.Contains("WTNetwork");
 			}
 			catch
 			{
-				text = "0";
+				port = "0";
 			}
-			_DownLoader.SetComPort(text);
+			_DownLoader.SetComPort(port);
 		}
 
 		private void button1_Click(object sender, EventArgs e)
@@ -892,7 +887,7 @@ namespace MelleRen
 			{
 				return;
 			}
-			string text = "";
+			string message = "";
 			if (IsInterconnectFileActiveNow())
 			{
 				_can = null;
@@ -921,28 +916,28 @@ namespace MelleRen
 			{
 				if (!cBx_internal.Checked && !cBx_external.Checked)
 				{
-					text = strings.PROGRAM_FILE_CHOOSE_MEMORY;
-					MessageBox.Show(text, strings.SELECTION_MISSING, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					message = strings.PROGRAM_FILE_CHOOSE_MEMORY;
+					MessageBox.Show(message, strings.SELECTION_MISSING, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					return;
 				}
-				text = strings.FROM_FILE + " " + Properties.Settings.Default.LastFile + Environment.NewLine;
+				message = strings.FROM_FILE + " " + Properties.Settings.Default.LastFile + Environment.NewLine;
                 if (cBx_internal.Checked && cBx_external.Checked)
                 {
-                    text += strings.FLASH_INT_EXT_MEMORY;
+                    message += strings.FLASH_INT_EXT_MEMORY;
                 }
                 else if (cBx_external.Checked)
                 {
-                    text += strings.FLASH_EXT_MEMORY;
+                    message += strings.FLASH_EXT_MEMORY;
                 }
                 else
                 {
-                    text += strings.FLASH_INT_MEMORY;
+                    message += strings.FLASH_INT_MEMORY;
                 }
 
                 DialogResult dialogResult;
                 if (!autoProgram)
 				{
-					dialogResult = MessageBox.Show(text, strings.CONFIRMATION, MessageBoxButtons.YesNo);
+					dialogResult = MessageBox.Show(message, strings.CONFIRMATION, MessageBoxButtons.YesNo);
 				}
 				else
 				{
@@ -973,8 +968,8 @@ namespace MelleRen
 			}
 			else
 			{
-				text = strings.FILE_SELECTION_INVALID;
-				MessageBox.Show(text, strings.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				message = strings.FILE_SELECTION_INVALID;
+				MessageBox.Show(message, strings.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -1046,112 +1041,112 @@ namespace MelleRen
 
 		private Dictionary<string, string> DoTempZipIfIoTSCPUpdate()
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			bool flag = false;
+			Dictionary<string, string> zipFiles = new Dictionary<string, string>();
+			bool zipNeeded = false;
 			foreach (ListViewItem item in listView1.Items)
 			{
 				if (item.Selected)
 				{
-					string text = item.Text;
+					string name = item.Text;
 					if ((File.GetAttributes(item.SubItems[1].Text + "\\" + item.SubItems[0].Text) & FileAttributes.Directory) == FileAttributes.Directory)
 					{
-						flag = true;
+						zipNeeded = true;
 					}
-					else if (text.Contains(".zip"))
+					else if (name.Contains(".zip"))
 					{
-						flag = true;
+						zipNeeded = true;
 					}
 				}
 			}
-			if (flag)
+			if (zipNeeded)
 			{
-				foreach (ListViewItem item2 in listView1.Items)
+				foreach (ListViewItem item in listView1.Items)
 				{
-					if (!item2.Selected)
+					if (!item.Selected)
 					{
 						continue;
 					}
-					string text2 = item2.Text;
-					if ((File.GetAttributes(item2.SubItems[1].Text + "\\" + item2.SubItems[0].Text) & FileAttributes.Directory) == FileAttributes.Directory)
+					string name = item.Text;
+					if ((File.GetAttributes(item.SubItems[1].Text + "\\" + item.SubItems[0].Text) & FileAttributes.Directory) == FileAttributes.Directory)
 					{
-						string text3 = Path.Combine(Path.GetTempPath(), text2 + ".zip");
+						string zipPath = Path.Combine(Path.GetTempPath(), name + ".zip");
 						using (ZipFile zipFile = new ZipFile())
 						{
-							zipFile.AddDirectory(Path.Combine(item2.SubItems[1].Text, text2), "");
-							zipFile.Save(text3);
+							zipFile.AddDirectory(Path.Combine(item.SubItems[1].Text, name), "");
+							zipFile.Save(zipPath);
 						}
-						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), text3);
+						zipFiles.Add(Path.Combine(item.SubItems[1].Text, name), zipPath);
 					}
-					else if (text2.Contains(".zip"))
+					else if (name.Contains(".zip"))
 					{
-						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), Path.Combine(item2.SubItems[1].Text, text2));
+						zipFiles.Add(Path.Combine(item.SubItems[1].Text, name), Path.Combine(item.SubItems[1].Text, name));
 					}
 					else
 					{
-						string text4 = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(text2) + ".zip");
-						using (ZipFile zipFile2 = new ZipFile())
+						string zipPath = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(name) + ".zip");
+						using (ZipFile zipFile = new ZipFile())
 						{
-							zipFile2.AddFile(Path.Combine(item2.SubItems[1].Text, text2), "");
-							zipFile2.Save(text4);
+							zipFile.AddFile(Path.Combine(item.SubItems[1].Text, name), "");
+							zipFile.Save(zipPath);
 						}
-						dictionary.Add(Path.Combine(item2.SubItems[1].Text, text2), text4);
+						zipFiles.Add(Path.Combine(item.SubItems[1].Text, name), zipPath);
 					}
 				}
 			}
-			return dictionary;
+			return zipFiles;
 		}
 
 		private void button1_Click_1(object sender, EventArgs e)
 		{
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			Dictionary<string, string> zipFiles = new Dictionary<string, string>();
 			if (listView1.SelectedIndices.Count == 0)
 			{
 				MessageBox.Show(strings.IOT_NO_FILE, strings.IOT_NO_FILE, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return;
 			}
-			Dictionary<string, FlashInfo[]> dictionary2 = new Dictionary<string, FlashInfo[]>();
-			bool flag = false;
+			Dictionary<string, FlashInfo[]> flashInfos = new Dictionary<string, FlashInfo[]>();
+			bool unknownCpu = false;
 			if (!cb_GenerateProemion.Checked)
 			{
-				dictionary = DoTempZipIfIoTSCPUpdate();
+				zipFiles = DoTempZipIfIoTSCPUpdate();
 			}
 			foreach (ListViewItem item in listView1.Items)
 			{
 				if (item.Selected)
 				{
-					string text = item.Text;
-					string key = Path.Combine(item.SubItems[1].Text, text);
-					if (dictionary.ContainsKey(key) && !cb_GenerateProemion.Checked)
+					string name = item.Text;
+					string key = Path.Combine(item.SubItems[1].Text, name);
+					if (zipFiles.ContainsKey(key) && !cb_GenerateProemion.Checked)
 					{
-						dictionary2.Add(dictionary[key], GetJsonSCPUpdateInfo(dictionary[key]));
+						flashInfos.Add(zipFiles[key], GetJsonSCPUpdateInfo(zipFiles[key]));
 					}
 					else if (item.SubItems[0].Text.Contains(".zip"))
 					{
-						JSON_ZipProemion jSON_ZipProemion = new JSON_ZipProemion();
-						jSON_ZipProemion.ConfirmText_64byte = tb_iot_ctext.Text;
-						jSON_ZipProemion.File = item.SubItems[0].Text;
-						dictionary2.Add(item.SubItems[1].Text + "\\" + item.SubItems[0].Text, new FlashInfo[1]
+						JSON_ZipProemion zipInfo = new JSON_ZipProemion();
+						zipInfo.ConfirmText_64byte = tb_iot_ctext.Text;
+						zipInfo.File = item.SubItems[0].Text;
+						flashInfos.Add(item.SubItems[1].Text + "\\" + item.SubItems[0].Text, new FlashInfo[1]
 						{
-						new FlashInfo(jSON_ZipProemion)
+						new FlashInfo(zipInfo)
 						});
 					}
 					else
 					{
-						readSRecFile readFileForCPU4Serial = new readSRecFile(text);
-						dictionary2.Add(item.SubItems[1].Text + "\\" + text, WTNetLoader.GetFlashFileInfo(item.SubItems[1].Text + "\\" + text, _DownLoadMode, ref readFileForCPU4Serial));
+						readSRecFile readFileForCPU4Serial = new readSRecFile(name);
+						flashInfos.Add(item.SubItems[1].Text + "\\" + name, WTNetLoader.GetFlashFileInfo(item.SubItems[1].Text + "\\" + name, _DownLoadMode, ref readFileForCPU4Serial));
 						if (!readFileForCPU4Serial.dataFound)
 						{
-							flag = true;
+							unknownCpu = true;
 						}
 					}
 				}
 			}
-			if (flag)
+			if (unknownCpu)
 			{
 				MessageBox.Show(strings.IOT_UNKNOW_CPU, strings.IOT_NO_FILE, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return;
 			}
-			string text2 = "";
+			string target = "";
 			if (!cb_GenerateProemion.Checked)
 			{
 				SaveFileDialog saveFileDialog = new SaveFileDialog();
@@ -1161,9 +1156,9 @@ namespace MelleRen
 				saveFileDialog.FileName = DateTime.Now.ToString("yyyyMMdd_HHmmss");
 				saveFileDialog.FileName += "_IoT_FirmwareUpdate_";
 				saveFileDialog.InitialDirectory = Properties.Settings.Default.LastPath;
-				if (dictionary2.Count == 1)
+				if (flashInfos.Count == 1)
 				{
-					saveFileDialog.FileName += Path.GetFileName(dictionary2.Keys.FirstOrDefault().Replace(".mot", ".zip").Replace(".bin", ".zip"));
+					saveFileDialog.FileName += Path.GetFileName(flashInfos.Keys.FirstOrDefault().Replace(".mot", ".zip").Replace(".bin", ".zip"));
 				}
 				else
 				{
@@ -1171,7 +1166,7 @@ namespace MelleRen
 				}
 				if (saveFileDialog.ShowDialog() == DialogResult.OK)
 				{
-					text2 = saveFileDialog.FileName;
+					target = saveFileDialog.FileName;
 					Properties.Settings.Default.LastPath = Path.GetDirectoryName(saveFileDialog.FileName);
 					Properties.Settings.Default.Save();
 				}
@@ -1183,51 +1178,50 @@ namespace MelleRen
 				folderBrowserDialog.Description = "Choose path to export";
 				if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
 				{
-					text2 = folderBrowserDialog.SelectedPath;
-					text2 = Path.Combine(text2, "update01.usr");
+					target = folderBrowserDialog.SelectedPath;
+					target = Path.Combine(target, "update01.usr");
 					Properties.Settings.Default.LastPath = folderBrowserDialog.SelectedPath;
 					Properties.Settings.Default.Save();
 				}
 			}
-			if (text2 != "")
+			if (target != "")
 			{
-				string text3 = text2;
-				string text4 = Path.GetDirectoryName(text2) + "\\FlashFile.json";
-				string jsonFlashInfo = GetJsonFlashInfo(dictionary2);
+				string jsonFile = Path.GetDirectoryName(target) + "\\FlashFile.json";
+				string jsonFlashInfo = GetJsonFlashInfo(flashInfos);
 				if (jsonFlashInfo == "")
 				{
 					richTextBox1.Text = strings.IOT_GEN_ERROR;
 					return;
 				}
 				richTextBox1.Text = jsonFlashInfo;
-				int num = 10240;
-				string text5 = "";
+				int blockSize = 10240;
+				string fileInformation = "";
 				if (cb_GenerateProemion.Checked)
 				{
-					string text6 = text3.Replace(' ', '|');
-					dynamic val = JObject.Parse(jsonFlashInfo);
-					text6 += string.Format(" :{0}: {1}", val.ConfirmText_64byte.Value.Replace(' ', '|'), num);
-					int num2 = 0;
-					while (num2 != val.Files.Count)
+					string packerArguments = target.Replace(' ', '|');
+					dynamic json = JObject.Parse(jsonFlashInfo);
+					packerArguments += string.Format(" :{0}: {1}", json.ConfirmText_64byte.Value.Replace(' ', '|'), blockSize);
+					int fileNumber = 0;
+					while (fileNumber != json.Files.Count)
 					{
-						int num3 = num2;
-						for (int i = 0; i < val.Files.Count; i++)
+						int lastFileNumber = fileNumber;
+						for (int i = 0; i < json.Files.Count; i++)
 						{
-							if (num2 == val.Files[i].FileNumber4Order.Value)
+							if (fileNumber == json.Files[i].FileNumber4Order.Value)
 							{
-								foreach (string key2 in dictionary2.Keys)
+								foreach (string file in flashInfos.Keys)
 								{
-									if (key2.Contains(val.Files[i].FileName.Value))
+									if (file.Contains(json.Files[i].FileName.Value))
 									{
-										text6 += string.Format(" {0}", key2.Replace('\\', Path.DirectorySeparatorChar).Replace(' ', '|'));
-										num2++;
-										text5 += string.Format("File {0}: {1}\n", i, Path.GetFileName(key2));
+										packerArguments += string.Format(" {0}", file.Replace('\\', Path.DirectorySeparatorChar).Replace(' ', '|'));
+										fileNumber++;
+										fileInformation += string.Format("File {0}: {1}\n", i, Path.GetFileName(file));
 									}
 								}
 								break;
 							}
 						}
-						if (num2 == num3)
+						if (fileNumber == lastFileNumber)
 						{
 							break;
 						}
@@ -1239,45 +1233,45 @@ namespace MelleRen
 						StartInfo = new ProcessStartInfo
 						{
 							FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "LZO_MotPacker.exe"),
-							Arguments = text6,
+							Arguments = packerArguments,
 							UseShellExecute = false,
 							RedirectStandardOutput = true,
 							CreateNoWindow = false
 						}
 					};
 					process.Start();
-					string text7 = "";
+					string packerOutput = "";
 					while (!process.StandardOutput.EndOfStream)
 					{
-						text7 = "\n\n" + process.StandardOutput.ReadToEnd();
+						packerOutput = "\n\n" + process.StandardOutput.ReadToEnd();
 					}
 					process.Dispose();
-					System.IO.FileInfo fileInfo = new System.IO.FileInfo(text3);
-					string text8 = text3.Replace("update01", fileInfo.Length.ToString("X8"));
-					File.Delete(text8);
-					File.Move(text3, text8);
-					richTextBox1.Text += text7.Replace("update01", fileInfo.Length.ToString("X8"));
-					using (StreamWriter streamWriter = new StreamWriter(text8.Replace(".usr", "_FileInformation.txt")))
+					System.IO.FileInfo fileInfo = new System.IO.FileInfo(target);
+					string updateFile = target.Replace("update01", fileInfo.Length.ToString("X8"));
+					File.Delete(updateFile);
+					File.Move(target, updateFile);
+					richTextBox1.Text += packerOutput.Replace("update01", fileInfo.Length.ToString("X8"));
+					using (StreamWriter streamWriter = new StreamWriter(updateFile.Replace(".usr", "_FileInformation.txt")))
 					{
-						streamWriter.Write(text5);
-						if (val.ConfirmText_64byte.Value != "")
+						streamWriter.Write(fileInformation);
+						if (json.ConfirmText_64byte.Value != "")
 						{
-							streamWriter.Write(string.Format("\nConfirmation Text: \"{0}\"\n", val.ConfirmText_64byte.Value));
+							streamWriter.Write(string.Format("\nConfirmation Text: \"{0}\"\n", json.ConfirmText_64byte.Value));
 						}
 						streamWriter.Write(string.Format("\nUpdate File Size: {0}={1:0.0#kB}", fileInfo.Length.ToString("X8"), fileInfo.Length / 1024.0));
 					}
 				}
 				else
 				{
-					File.WriteAllText(text4, jsonFlashInfo);
-					using (ZipFile zipFile2 = new ZipFile())
+					File.WriteAllText(jsonFile, jsonFlashInfo);
+					using (ZipFile zipFile = new ZipFile())
 					{
-						zipFile2.AddFile(text4, "");
-						foreach (KeyValuePair<string, FlashInfo[]> item3 in dictionary2)
+						zipFile.AddFile(jsonFile, "");
+						foreach (KeyValuePair<string, FlashInfo[]> entry in flashInfos)
 						{
-							zipFile2.AddFile(item3.Key, "");
+							zipFile.AddFile(entry.Key, "");
 						}
-						zipFile2.Save(text3);
+						zipFile.Save(target);
 					}
 				}
 			}
@@ -1296,116 +1290,116 @@ namespace MelleRen
 
 		private string GeneratePepperString(char[] salt, char[] txt)
 		{
-			byte[] array = new byte[txt.Length];
-			char[] array2 = "PEPPER_KEY_PLACEHOLDER".ToArray();
-			int num = 0;
-			int num2 = 0;
+			byte[] encoded = new byte[txt.Length];
+			char[] pepper = "PEPPER_KEY_PLACEHOLDER".ToArray();
+			int pepperIndex = 0;
+			int i = 0;
 			while (true)
 			{
-				if (num2 < txt.Length)
+				if (i < txt.Length)
 				{
-                    byte b = (byte)(salt[num2] + 2 + array2[num]);
-                    array[num2] = (byte)(b ^ txt[num2]);
-                    num++;
-					if (num >= array2.Length)
+                    byte key = (byte)(salt[i] + 2 + pepper[pepperIndex]);
+                    encoded[i] = (byte)(key ^ txt[i]);
+                    pepperIndex++;
+					if (pepperIndex >= pepper.Length)
 					{
-						num = 0;
+						pepperIndex = 0;
 					}
-					num2++;
+					i++;
 					continue;
 				}
-                string result = string.Concat(Array.ConvertAll(array, (byte x) => x.ToString("X2")));
+                string result = string.Concat(Array.ConvertAll(encoded, (byte x) => x.ToString("X2")));
 				return result;
 			}
 		}
 
 		public static byte[] StrToByteArray(string str)
 		{
-			Dictionary<string, byte> dictionary = new Dictionary<string, byte>();
+			Dictionary<string, byte> hexValues = new Dictionary<string, byte>();
 			for (int i = 0; i <= 255; i++)
 			{
-				dictionary.Add(i.ToString("X2"), (byte)i);
+				hexValues.Add(i.ToString("X2"), (byte)i);
 			}
-			List<byte> list = new List<byte>();
+			List<byte> bytes = new List<byte>();
 			for (int i = 0; i < str.Length; i += 2)
 			{
-				list.Add(dictionary[str.Substring(i, 2)]);
+				bytes.Add(hexValues[str.Substring(i, 2)]);
 			}
-			return list.ToArray();
+			return bytes.ToArray();
 		}
 
 		private string Decode(char[] salt, string txt)
 		{
-			byte[] array = StrToByteArray(txt);
-			byte[] array2 = new byte[array.Length];
-			char[] array3 = "PEPPER_KEY_PLACEHOLDER".ToArray();
-			int num = 0;
-			int num2 = 0;
+			byte[] bytes = StrToByteArray(txt);
+			byte[] decoded = new byte[bytes.Length];
+			char[] pepper = "PEPPER_KEY_PLACEHOLDER".ToArray();
+			int pepperIndex = 0;
+			int i = 0;
 			while (true)
 			{
-				if (num2 < array.Length)
+				if (i < bytes.Length)
 				{
 
-				    byte b = (byte)(salt[num2] + 2 + array3[num]);
-				    array2[num2] = (byte)(b ^ array[num2]);
-					num++;
-					if (num >= array3.Length)
+				    byte key = (byte)(salt[i] + 2 + pepper[pepperIndex]);
+				    decoded[i] = (byte)(key ^ bytes[i]);
+					pepperIndex++;
+					if (pepperIndex >= pepper.Length)
 					{
-						num = 0;
+						pepperIndex = 0;
 					}
-					num2++;
+					i++;
 					continue;
 				}
-				return Encoding.UTF8.GetString(array2);
+				return Encoding.UTF8.GetString(decoded);
 			}
 		}
 
 		private FlashInfo[] GetJsonSCPUpdateInfo(string File)
 		{
-			JSON_SCPUpdateInfo jSON_SCPUpdateInfo = new JSON_SCPUpdateInfo();
-			jSON_SCPUpdateInfo.ConfirmText_64byte = tb_iot_ctext.Text;
-			jSON_SCPUpdateInfo.File = Path.GetFileName(File);
-			string text = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user?", "User?", Properties.Settings.Default.SCPUpdateUser)));
-			string settings = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user password?", "Password?", Properties.Settings.Default.SCPUpdatePW)));
-			string value = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("IP address?", "IP?", Properties.Settings.Default.SCPUpdateIP)));
-			string value2 = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("Path to copy file?", "IP?", Properties.Settings.Default.SCPUpdatePath)));
-			string text2;
-			if (settings.Length < text.Length)
+			JSON_SCPUpdateInfo scpInfo = new JSON_SCPUpdateInfo();
+			scpInfo.ConfirmText_64byte = tb_iot_ctext.Text;
+			scpInfo.File = Path.GetFileName(File);
+			string user = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user?", "User?", Properties.Settings.Default.SCPUpdateUser)));
+			string password = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("SCP user password?", "Password?", Properties.Settings.Default.SCPUpdatePW)));
+			string ip = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("IP address?", "IP?", Properties.Settings.Default.SCPUpdateIP)));
+			string path = Encoding.UTF8.GetString(Encoding.Default.GetBytes(Interaction.InputBox("Path to copy file?", "IP?", Properties.Settings.Default.SCPUpdatePath)));
+			string salt;
+			if (password.Length < user.Length)
 			{
-				text2 = RandomString(text.Length);
+				salt = RandomString(user.Length);
 			}
 			else
 			{
-				text2 = RandomString(settings.Length);
+				salt = RandomString(password.Length);
 			}
-			jSON_SCPUpdateInfo.IP = value;
-			jSON_SCPUpdateInfo.path = value2;
-			jSON_SCPUpdateInfo.User = GeneratePepperString(text2.ToArray(), text.ToArray());
-			jSON_SCPUpdateInfo.PWD = GeneratePepperString(text2.ToArray(), settings.ToArray());
-			jSON_SCPUpdateInfo.Salt = text2;
-			jSON_SCPUpdateInfo.copyEndsJobs = cmbBox_scpCopyControl.Text;
-			string text3 = Decode(text2.ToArray(), jSON_SCPUpdateInfo.PWD);
-			if (!settings.Contains(text3))
+			scpInfo.IP = ip;
+			scpInfo.path = path;
+			scpInfo.User = GeneratePepperString(salt.ToArray(), user.ToArray());
+			scpInfo.PWD = GeneratePepperString(salt.ToArray(), password.ToArray());
+			scpInfo.Salt = salt;
+			scpInfo.copyEndsJobs = cmbBox_scpCopyControl.Text;
+			string decodedPassword = Decode(salt.ToArray(), scpInfo.PWD);
+			if (!password.Contains(decodedPassword))
 			{
 				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
-			string text4 = Decode(text2.ToArray(), jSON_SCPUpdateInfo.User);
-			if (!text.Contains(text4))
+			string decodedUser = Decode(salt.ToArray(), scpInfo.User);
+			if (!user.Contains(decodedUser))
 			{
 				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
-			Properties.Settings.Default.SCPUpdateUser = text;
-			Properties.Settings.Default.SCPUpdatePW = settings;
+			Properties.Settings.Default.SCPUpdateUser = user;
+			Properties.Settings.Default.SCPUpdatePW = password;
 			Properties.Settings.Default.Save();
 			return new FlashInfo[1]
 			{
-			new FlashInfo(jSON_SCPUpdateInfo)
+			new FlashInfo(scpInfo)
 			};
 		}
 
 		private string GetJsonFlashInfo(Dictionary<string, FlashInfo[]> dicFiles)
 		{
-			JSON_FlashFileInfo jSON_FlashFileInfo = new JSON_FlashFileInfo();
+			JSON_FlashFileInfo flashFileInfo = new JSON_FlashFileInfo();
 			try
 			{
 				if (tb_iot_cid.Text == "" && tb_iot_ctext.Text == "")
@@ -1414,49 +1408,48 @@ namespace MelleRen
 				}
 				if (tb_iot_cid.Text != "")
 				{
-					jSON_FlashFileInfo.ConfirmDevice = "WTHING@" + tb_iot_cid.Text;
+					flashFileInfo.ConfirmDevice = "WTHING@" + tb_iot_cid.Text;
 				}
-				jSON_FlashFileInfo.ConfirmText_64byte = tb_iot_ctext.Text.Replace("\\n", "\n");
-				jSON_FlashFileInfo.RetryOnError = Convert.ToInt16(tb_iot_aretry.Text);
+				flashFileInfo.ConfirmText_64byte = tb_iot_ctext.Text.Replace("\\n", "\n");
+				flashFileInfo.RetryOnError = Convert.ToInt16(tb_iot_aretry.Text);
 			}
 			catch
 			{
 				MessageBox.Show(strings.IOT_GEN_ERROR, strings.IOT_GEN_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return "";
 			}
-			int num = 0;
+			int fileNumber = 0;
 			foreach (KeyValuePair<string, FlashInfo[]> dicFile in dicFiles)
 			{
 				FlashFile flashFile;
 				FlashInfo flashInfo = dicFile.Value[0];
 				if (flashInfo.type == FlashInfoType.MOT || flashInfo.type == FlashInfoType.ESP32)
 				{
-					flashFile = new FlashFile(num, "MOT");
+					flashFile = new FlashFile(fileNumber, "MOT");
 					flashFile.FileName = Path.GetFileName(dicFile.Key);
-					string text = "";
-					string text2 = "";
-					FlashInfo[] value = dicFile.Value;
-					foreach (FlashInfo flashInfo2 in value)
+					string canId = "";
+					string marker = "";
+					foreach (FlashInfo region in dicFile.Value)
 					{
 						try
 						{
-							text2 = Encoding.UTF8.GetString(new byte[1]
+							marker = Encoding.UTF8.GetString(new byte[1]
 							{
-							 flashInfo2.srec.memory[(ulong)(7u + flashInfo2.offset)]
+							 region.srec.memory[7 + region.offset]
 							}) + Encoding.UTF8.GetString(new byte[1]
 							{
-							 flashInfo2.srec.memory[(ulong)(8u + flashInfo2.offset)]
+							 region.srec.memory[8 + region.offset]
 							}) + Encoding.UTF8.GetString(new byte[1]
 							{
-							 flashInfo2.srec.memory[(ulong)(9u + flashInfo2.offset)]
+							 region.srec.memory[9 + region.offset]
 							});
 						}
 						catch
 						{
 						}
-						if (text2 == "WTW")
+						if (marker == "WTW")
 						{
-							text = flashInfo2.srec.memory[5].ToString();
+							canId = region.srec.memory[5].ToString();
 							break;
 						}
 					}
@@ -1466,8 +1459,8 @@ namespace MelleRen
 					}
 					else if (!cb_GenerateProemion.Checked)
 					{
-						string value2 = Interaction.InputBox("Verify CanID " + Path.GetFileName(dicFile.Key), "CanID", "CAN0:" + text);
-						flashFile.Address = "WTHING@" + value2;
+						string verifiedCanId = Interaction.InputBox("Verify CanID " + Path.GetFileName(dicFile.Key), "CanID", "CAN0:" + canId);
+						flashFile.Address = "WTHING@" + verifiedCanId;
 					}
 					else
 					{
@@ -1478,20 +1471,20 @@ namespace MelleRen
 				{
 					if (flashInfo.type == FlashInfoType.ZIP_PROEMION)
 					{
-						flashFile = new FlashFile(num, FlashInfoType.ZIP_PROEMION.ToString());
+						flashFile = new FlashFile(fileNumber, FlashInfoType.ZIP_PROEMION.ToString());
 					}
 					else
 					{
-						flashFile = new FlashFile(flashInfo.scpFile.User, flashInfo.scpFile.Salt, flashInfo.scpFile.IP, flashInfo.scpFile.path, flashInfo.scpFile.PWD, num, flashInfo.scpFile.copyEndsJobs);
+						flashFile = new FlashFile(flashInfo.scpFile.User, flashInfo.scpFile.Salt, flashInfo.scpFile.IP, flashInfo.scpFile.path, flashInfo.scpFile.PWD, fileNumber, flashInfo.scpFile.copyEndsJobs);
 					}
 					flashFile.FileName = Path.GetFileName(dicFile.Key);
 				}
 				if (dicFiles.Count > 1)
 				{
-					string value2 = Interaction.InputBox("Verify Order\n " + Path.GetFileName(dicFile.Key), "FileOrder", num.ToString());
+					string order = Interaction.InputBox("Verify Order\n " + Path.GetFileName(dicFile.Key), "FileOrder", fileNumber.ToString());
 					try
 					{
-						flashFile.FileNumber4Order = Convert.ToInt16(value2);
+						flashFile.FileNumber4Order = Convert.ToInt16(order);
 					}
 					catch
 					{
@@ -1499,31 +1492,30 @@ namespace MelleRen
 						return "";
 					}
 				}
-				int num2 = 0;
-				FlashInfo[] value3 = dicFile.Value;
-				foreach (FlashInfo flashInfo3 in value3)
+				int blockNumber = 0;
+				foreach (FlashInfo region in dicFile.Value)
 				{
-					FlashFileBlocks flashFileBlocks = new FlashFileBlocks(num2);
-					if (flashInfo3.type == FlashInfoType.MOT)
+					FlashFileBlocks flashFileBlocks = new FlashFileBlocks(blockNumber);
+					if (region.type == FlashInfoType.MOT)
 					{
-						if (flashInfo3.srec.dataFound && flashInfo3.doFlash)
+						if (region.srec.dataFound && region.doFlash)
 						{
-							flashFileBlocks.FlashStart = flashInfo3.srec.lowest_address;
-							flashFileBlocks.FlashEnd = flashInfo3.srec.highest_address + 257;
+							flashFileBlocks.FlashStart = region.srec.lowest_address;
+							flashFileBlocks.FlashEnd = region.srec.highest_address + 257;
 							flashFile.Blocks.Add(flashFileBlocks);
-							num2++;
+							blockNumber++;
 						}
 					}
 					else
 					{
-						num2++;
+						blockNumber++;
 					}
 				}
-				num++;
-				jSON_FlashFileInfo.Files.Add(flashFile);
+				fileNumber++;
+				flashFileInfo.Files.Add(flashFile);
 			}
-			dynamic val = JObject.Parse(JSONHelper.ToJSON(jSON_FlashFileInfo));
-			foreach (dynamic item in val["Files"])
+			dynamic json = JObject.Parse(JSONHelper.ToJSON(flashFileInfo));
+			foreach (dynamic item in json["Files"])
 			{
 				if (item["type"].ToString() == FlashInfoType.MOT.ToString() || item["type"].ToString() == FlashInfoType.ZIP_PROEMION.ToString())
 				{
@@ -1544,8 +1536,8 @@ namespace MelleRen
 							item["FSize"].Parent.Remove();
 							try
 							{
-								val["RetryOnError"].Parent.Remove();
-								val["ConfirmDevice"].Parent.Remove();
+								json["RetryOnError"].Parent.Remove();
+								json["ConfirmDevice"].Parent.Remove();
 							}
 							catch
 							{
@@ -1561,7 +1553,7 @@ namespace MelleRen
 					item["Blocks"].Parent.Remove();
 				}
 			}
-			return val.ToString();
+			return json.ToString();
 		}
 
 		private void tb_iot_aretry_TextChanged(object sender, EventArgs e)
@@ -1592,8 +1584,8 @@ namespace MelleRen
 
 		private void listView1_DragDrop(object sender, DragEventArgs e)
 		{
-			string[] array = (string[])e.Data.GetData(DataFormats.FileDrop);
-			foreach (string file in array)
+			string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
+			foreach (string file in files)
 			{
 				AddFile(file);
 			}
