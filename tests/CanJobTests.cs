@@ -9,8 +9,8 @@ using static MelleRen.Tests.TestUi;
 namespace MelleRen.Tests
 {
     /// <summary>
-    /// Jobs 4 and 7 through the PCAN stand-in adapter: the node IDs on the bus and programming
-    /// over "CAN WTNetwork".
+    /// Through the PCAN stand-in adapter: the node IDs on the bus and programming over
+    /// "CAN WTNetwork".
     /// </summary>
     public class CanJobTests : IDisposable
     {

@@ -11,7 +11,7 @@ using static MelleRen.Tests.TestUi;
 
 namespace MelleRen.Tests
 {
-    /// <summary>Job 9: the IoT update of tab 3 (button1_Click_1).</summary>
+    /// <summary>The IoT update of tab 3 (button1_Click_1).</summary>
     public class IotUpdateTests
     {
         /// <summary>

@@ -7,7 +7,7 @@ using static MelleRen.Tests.TestUi;
 
 namespace MelleRen.Tests
 {
-    /// <summary>Jobs 1 to 3: start, the file list, and showing a file.</summary>
+    /// <summary>Start, the file list, and showing a file.</summary>
     public class MainScreenTests
     {
         [Fact]

@@ -12,8 +12,9 @@ using Xunit;
 namespace MelleRen.Tests
 {
     /// <summary>
-    /// Jobs 5, 6 and 8 over a serial line to the board stand-in (out/BoardStandIn.exe on a
-    /// pseudo-terminal; build.sh preloads out/modemlines.so so that Mono opens it).
+    /// Application download, bootloader and Interconnect files over a serial line to the board
+    /// stand-in (out/BoardStandIn.exe on a pseudo-terminal; build.sh preloads out/modemlines.so so
+    /// that Mono opens it).
     /// </summary>
     public class SerialJobTests
     {
