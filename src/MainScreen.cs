@@ -833,7 +833,7 @@ namespace MelleRen
 			updateComPorts();
 		}
 
-		private void toolStripStatusLabel1_Click(object sender, EventArgs e)
+		private void StatusText_Click(object sender, EventArgs e)
 		{
 		}
 
@@ -2083,7 +2083,7 @@ namespace MelleRen
 			// StatusText
 			StatusText.Name = "StatusText";
 			resources.ApplyResources(StatusText, "StatusText");
-			StatusText.Click += new EventHandler(toolStripStatusLabel1_Click);
+			StatusText.Click += new EventHandler(StatusText_Click);
 			// MenuBar
 			MenuBar.AllowDrop = true;
 			MenuBar.ImageScalingSize = new Size(20, 20);
